@@ -24,8 +24,8 @@ namespace NXExchangeShared
             foreach (NXAttachment attachment in attachments)
             {
                 // Inline attachments and zero-size attachments are skipped, and only the
-                // Optimizable type is kept.
-                if (attachment.Type == NXAttachment.AttachmentType.Optimizable && !attachment.IsInline
+                // file attachments are kept.
+                if (attachment.Type == NXAttachmentType.FileAttachment && !attachment.IsInline
                     && 0 < attachment.OrigSize)
                 {
                     listAttachment.Add(attachment);

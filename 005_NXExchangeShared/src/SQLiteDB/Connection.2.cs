@@ -12,7 +12,7 @@ namespace NXExchangeShared.SQLiteDB
     /// <summary>
     /// The class to connec to the SQLiteDB. [Singleton Class]
     /// </summary>
-    public static class Connection
+    public static partial class Connection
     {
         private const string ReportDBItemCounterTypesSQL = "SELECT Name FROM ItemCounterType";
         private const string ReportDBItemCounterTypesQuantitySQL = "SELECT COUNT(Name) FROM ItemCounterType ";
@@ -20,7 +20,7 @@ namespace NXExchangeShared.SQLiteDB
         /// <summary>
         /// Set before the static constructor body runs, so mDB is ready for the updater.
         /// </summary>
-        private static string mDB = ReportLocator.ReportLocation;
+        private static string mDB = new SQLiteConnectionStringBuilder(ReportLocator.ReportLocation).DataSource;
 
         static Connection()
         {
@@ -80,7 +80,7 @@ namespace NXExchangeShared.SQLiteDB
             }
         }
 
-        public static SQLiteConnection GetConnection()
+        public static SQLiteConnection GetReportConnection()
         {
             // The caller owns the open connection and must dispose it.
             SQLiteConnection conn = new SQLiteConnection(string.Format(Properties.Resources.ExchangeScanDBConnectionString, mDB));
@@ -90,7 +90,7 @@ namespace NXExchangeShared.SQLiteDB
 
         public static List<string> ItemCountersTypeNames()
         {
-            using (SQLiteConnection conn = GetConnection())
+            using (SQLiteConnection conn = GetReportConnection())
             {
                 using (SQLiteCommand itemCounterTypesCommand = conn.CreateCommand())
                 {
@@ -109,7 +109,7 @@ namespace NXExchangeShared.SQLiteDB
 
         public static int ItemCountersTypesQuantity()
         {
-            using (SQLiteConnection conn = GetConnection())
+            using (SQLiteConnection conn = GetReportConnection())
             {
                 using (SQLiteCommand itemCounterTypesCommand = conn.CreateCommand())
                 {

@@ -7,7 +7,7 @@ namespace NXExchangeShared.SQLiteDB
     /// <summary>
     /// Provides the shared database connection and creates the tables
     /// </summary>
-    public class Connection
+    public static partial class Connection
     {
         /// <summary>
         /// Resolved once per process; every database file and the directory creation below are

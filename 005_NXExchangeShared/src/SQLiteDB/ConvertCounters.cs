@@ -34,28 +34,28 @@ namespace NXExchangeShared.SQLiteDB
                     // here is stored as "Unknown".
                     switch (account.EnumStatus)
                     {
-                        case MailboxStatus.NotProcessed:
+                        case NXActiveDirectory.MailboxStatus.NotProcessed:
                             mb.MailboxStatusID = "NotProcessed";
                             break;
-                        case MailboxStatus.PartialCancelled:
+                        case NXActiveDirectory.MailboxStatus.PartialCancelled:
                             mb.MailboxStatusID = "PartialCancelled";
                             break;
-                        case MailboxStatus.Completed:
+                        case NXActiveDirectory.MailboxStatus.Completed:
                             mb.MailboxStatusID = "Completed";
                             break;
-                        case MailboxStatus.ErrorUnsupportedExchangeLocation:
+                        case NXActiveDirectory.MailboxStatus.ErrorUnsupportedExchangeLocation:
                             mb.MailboxStatusID = "ErrorUnsupportedExchangeLocation";
                             break;
-                        case MailboxStatus.ErrorNoImpersonationRights:
+                        case NXActiveDirectory.MailboxStatus.ErrorNoImpersonationRights:
                             mb.MailboxStatusID = "ErrorNoImpersonationRights";
                             break;
-                        case MailboxStatus.ErrorDoesNotExist:
+                        case NXActiveDirectory.MailboxStatus.ErrorDoesNotExist:
                             mb.MailboxStatusID = "ErrorDoesNotExist";
                             break;
-                        case MailboxStatus.ErrorOther:
+                        case NXActiveDirectory.MailboxStatus.ErrorOther:
                             mb.MailboxStatusID = "ErrorOther";
                             break;
-                        case MailboxStatus.PartialOther:
+                        case NXActiveDirectory.MailboxStatus.PartialOther:
                             mb.MailboxStatusID = "PartialOther";
                             break;
                         default:

@@ -1,5 +1,3 @@
-using NXExchangeShared.AD;
-using SharedCS.ActiveDirectory;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -17,9 +17,9 @@ namespace NXExchangeShared.SQLiteDB
             get
             {
                 String commonAppDataPath = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData);
-                // The format string's {0} receives the folder path, so this returns a full
-                // connection string rather than a bare path.
-                string finalPath = string.Format(dbConnection_, commonAppDataPath + DBDirectoryRelativePath);
+                // The format string's {0} receives the report database's path, so this returns a
+                // full connection string rather than a bare path.
+                string finalPath = string.Format(dbConnection_, commonAppDataPath + DBDirectoryRelativePath + "\\NXExchangeReport.db");
                 return finalPath;
             }
         }

@@ -5,6 +5,7 @@ namespace NXExchangeShared.Scanner
     using System.Linq;
     using NXActiveDirectory;
     using NXExchangeShared.SQLiteDB;
+    using MailboxStatus = NXActiveDirectory.MailboxStatus;
     using SharedCS;
     using System.Data.SQLite;
     using NXExchangeShared.Properties;

@@ -4,7 +4,7 @@ using System.Data.SQLite;
 using System.Globalization;
 using SharedCS;
 using SharedCS.Counters;
-using SharedCS.Counters.ErrorCodes;
+using static SharedCS.Counters.ErrorCodes;
 using NXExchangeShared.SQLiteDB;
 
 namespace NXExchangeShared.Scanner

@@ -3,6 +3,7 @@ using System.Data.SQLite;
 using NXActiveDirectory;
 using SharedCS;
 using NXExchangeShared.SQLiteDB;
+using MailboxStatus = NXActiveDirectory.MailboxStatus;
 
 namespace NXExchangeShared.Scanner
 {

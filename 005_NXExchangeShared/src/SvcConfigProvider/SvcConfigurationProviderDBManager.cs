@@ -1,6 +1,5 @@
 using System;
 using System.Data.SQLite;
-using SharedCS.CSVFile;
 
 namespace NXExchangeShared.SvcConfigProvider
 {
