@@ -6,7 +6,7 @@ using SharedCS;
 using SharedCS.FileTypes;
 using SharedCS.Settings;
 using SharedCS.Counters;
-using SharedCS.Counters.ErrorCodes;
+using static SharedCS.Counters.ErrorCodes;
 using NXExchangeShared;
 using NXExchangeShared.ExchangeService;
 using NXExchangeShared.Scanner;
@@ -324,7 +324,7 @@ namespace BellaLix
                 ExchangeOptimiserHelper.HiddenContentStatus hiddenContentStatus = ExchangeOptimiserHelper.ApplyHiddenContentOptions(itemDateTime, settings, counters.StartTime);
                 if (ExchangeOptimiserHelper.HiddenContentStatus.ItemIsOldEnoughForRemovalOfHiddenContent != hiddenContentStatus)
                 {
-                    if (ExchangeOptimiserHelper.HiddenContentStatus.RemovalOfHiddenContentDisabledInSettings == hiddenContentStatus)
+                    if (ExchangeOptimiserHelper.HiddenContentStatus.UserHasDisabledRemovalOfHiddenContent == hiddenContentStatus)
                     {
                         NXLogger.LogDebug(string.Format("The user has disabled removal of hidden content in the settings. Email Subject: {0}, Item sent: {1}, Item received: {2}", item.Subject, boundItem.DateTimeSent, boundItem.DateTimeReceived));
                     }

@@ -85,6 +85,6 @@ namespace BellaLix
             return;
         }
 
-        public AppType ApplicationType { get { return AppType.ExchangeOptimiser; } }
+        public AppType ApplicationType { get { return AppType.OptimiserApp; } }
     }
 }

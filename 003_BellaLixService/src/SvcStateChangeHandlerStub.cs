@@ -1,5 +1,4 @@
 using NXExchangeShared.StateModel;
-using NXExchangeShared.Counters;
 
 namespace BellaLixService
 {

@@ -189,7 +189,7 @@ namespace BellaLixService
                 bCriticalExceptionWasThrownPost = false;
                 // Finished is given a null exception on a normal run; the catch block below passes
                 // the exception instead.
-                this._scanner.Finished(strReportLocation, strNXPowerLiteExchangeVersion, null, ref bCriticalExceptionWasThrownPost);
+                this._scanner.Finished(strReportLocation, strNXPowerLiteExchangeVersion, null, out bCriticalExceptionWasThrownPost);
 
                 // A paused scanner returns here because OnStop asked for it; in that case OnStop
                 // is already stopping the service, so Stop is not called again.
@@ -212,7 +212,7 @@ namespace BellaLixService
                 // so only the service is stopped.
                 if (null != this._scanner)
                 {
-                    this._scanner.Finished(strReportLocation, strNXPowerLiteExchangeVersion, ex, ref bCriticalExceptionWasThrownPost);
+                    this._scanner.Finished(strReportLocation, strNXPowerLiteExchangeVersion, ex, out bCriticalExceptionWasThrownPost);
                 }
 
                 // The non-throwing variant is used because throwing again from inside the catch

@@ -46,7 +46,7 @@ namespace NXExchangeScannerFramework
 				// Set before each lookup so any exception logged through context names the root
 				// being scanned.
 				context.CurrentFolderRoot = "MsgFolderRoot";
-				folderIdsToScan = _service.GetFolderIdsToScan(WellKnownFolderName.MsgFolderRoot, _iFolderIdsSkippable, ref numFoldersThrewException, context);
+				folderIdsToScan = _service.GetFolderIdsToScan(WellKnownFolderName.MsgFolderRoot, _iFolderIdsSkippable, out numFoldersThrewException, context);
 			}
 			catch (ServiceResponseException ex)
 			{
@@ -63,9 +63,11 @@ namespace NXExchangeScannerFramework
 			try
 			{
 				context.CurrentFolderRoot = "ArchiveMsgFolderRoot";
-				// The same counter is passed by ref, so failures from both roots add up in
+				// The archive root's failures are added to the message root's in
 				// numFoldersThrewException.
-				archiveFolderIdsToScan = _service.GetFolderIdsToScan(WellKnownFolderName.ArchiveMsgFolderRoot, _iFolderIdsSkippable, ref numFoldersThrewException, context);
+				int numArchiveFoldersThrewException;
+				archiveFolderIdsToScan = _service.GetFolderIdsToScan(WellKnownFolderName.ArchiveMsgFolderRoot, _iFolderIdsSkippable, out numArchiveFoldersThrewException, context);
+				numFoldersThrewException += numArchiveFoldersThrewException;
 			}
 			catch (ServiceResponseException ex)
 			{

@@ -824,11 +824,11 @@ namespace NXExchangeScannerFramework
                 nxExchangeReportInfo.Host = iReportedCredentials.Host;
                 switch (appType)
                 {
-                    case AppType.NX_OFFICE_365_EXCLUSTER:
-                        nxExchangeReportInfo.Name = AppType.NX_OFFICE_365_EXCLUSTER.ToString();
+                    case AppType.ScanApp:
+                        nxExchangeReportInfo.Name = AppType.ScanApp.ToString();
                         break;
-                    case AppType.NX_OFFICE_365_ON_PREMISE_EXCLUSTER:
-                        nxExchangeReportInfo.Name = AppType.NX_OFFICE_365_ON_PREMISE_EXCLUSTER.ToString();
+                    case AppType.OptimiserApp:
+                        nxExchangeReportInfo.Name = AppType.OptimiserApp.ToString();
                         break;
                     // Any other application type is stored with an empty name rather than failing.
                     default:
