@@ -19,10 +19,10 @@ password=Sample-Pass1
 # 1. The event-log source SvcThreadWorker checks (Mono's local event log: a folder per source).
 mkdir -p "$run/eventlog/Application/NXPowerLite for Microsoft Exchange"
 
-# 2. The mailbox store: the sample, its service account, the well-known folders of every mailbox
-#    (git keeps no empty folders), and the recent mail dated now.
-rm -rf "$run/store"
-cp -r "$repo/stubs/sample/store" "$run/store"
+# 2. The mailbox store: the sample (copied once, so a second run sees what the first one changed), its
+#    service account, the well-known folders of every mailbox (git keeps no empty folders), and the
+#    recent mail dated now.
+[ -d "$run/store" ] || cp -r "$repo/stubs/sample/store" "$run/store"
 printf '%s\n%s\n' "$user" "$password" > "$run/store/account.txt"
 for mailbox in "$run"/store/*/; do
     for folder in "Deleted Items" Drafts Journal "Junk Email" Notes Outbox Tasks; do
@@ -39,11 +39,10 @@ printf '%s\n%s\n' "$user" "$password" > "$run/credentials/NXOptimiserForExchange
 
 # 4. The Config and State rows. The program creates its tables on its first connection; it is asked to
 #    do so here, so that no second copy of its schema exists.
-# TODO (open): untested until NXExchangeShared builds; without that step the inserts below find no tables.
 dbdir="$common/Valmeria/NXPowerLite for Exchange v7"
 mkdir -p "$dbdir"
 if [ -f "$bin/NXExchangeShared.dll" ]; then
-    MONO_IOMAP=all MONO_PATH="$bin" csharp -r:"$bin/NXExchangeShared.dll" -e 'NXExchangeShared.SQLiteDB.Connection.GetConnection();'
+    MONO_IOMAP=all MONO_PATH="$bin" csharp -r:"$bin/NXExchangeShared.dll" -e 'NXExchangeShared.SQLiteDB.Connection.GetConnection();' > /dev/null
 fi
 # Opened as Connection.cs opens them: the main file by folders (as System.Data.SQLite resolves it under
 # MONO_IOMAP), State and Config by the very ATTACH names it uses (SQLite takes those backslashes literally).
