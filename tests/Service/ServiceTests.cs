@@ -1,0 +1,170 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.ServiceProcess;
+using System.Threading;
+using BackEnd.Tests.Support;
+using BellaLixService;
+using NXExchangeShared.SQLiteDB;
+using NXExchangeShared.SvcConfigProvider;
+using SharedCS;
+using Xunit;
+
+namespace BackEnd.Tests.Service
+{
+    /// <summary>
+    /// The service as mono-service runs it: OnStart starts the worker, which stops the service through Stop (OnStop).
+    /// </summary>
+    public class ServiceTests : IDisposable
+    {
+        private const string SourceName = "NXPowerLite for Microsoft Exchange";
+        private readonly string _folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "BackEnd.Tests.service-" + Guid.NewGuid())).FullName;
+        private readonly string _log = Path.Combine(NXLogger.GetLogPath(), "NXPowerLiteExchange.log");
+
+        private class TestService : Service1
+        {
+            public readonly ManualResetEvent Stopped = new ManualResetEvent(false);
+
+            public void Start()
+            {
+                OnStart(new string[0]);
+            }
+
+            protected override void OnStop()
+            {
+                base.OnStop();
+                Stopped.Set();
+            }
+        }
+
+        public ServiceTests()
+        {
+            Connection.UseMemory = true;
+            Sql("DELETE FROM Config.ConfigProvider; DELETE FROM State.UserAccount; DELETE FROM Config.Settings; DELETE FROM Config.FileTypeSettings; DELETE FROM Config.SelectedExtensions");
+            Environment.SetEnvironmentVariable("MONO_EVENTLOG_TYPE", "local:" + Path.Combine(_folder, "eventlog"));
+            CredentialStoreStandIn.Store(null, null, null, null);
+        }
+
+        public void Dispose()
+        {
+            Environment.SetEnvironmentVariable("MONO_EVENTLOG_TYPE", null);
+            Directory.Delete(_folder, true);
+        }
+
+        private static void Sql(string sql)
+        {
+            using (var cmd = Connection.GetConnection().CreateCommand())
+            {
+                cmd.CommandText = sql;
+                cmd.ExecuteNonQuery();
+            }
+        }
+
+        /// <summary>Starts the service, waits until it has stopped itself, and returns what it logged meanwhile.</summary>
+        private string Run()
+        {
+            long logged = File.Exists(_log) ? new FileInfo(_log).Length : 0;
+            var service = new TestService();
+            service.Start();
+            Assert.True(service.Stopped.WaitOne(TimeSpan.FromSeconds(60)), "the service did not stop itself");
+            using (var reader = new StreamReader(new FileStream(_log, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
+            {
+                reader.BaseStream.Seek(logged, SeekOrigin.Begin);
+                return reader.ReadToEnd();
+            }
+        }
+
+        [Theory]
+        [InlineData(0, "the Windows Event Log source is not registered")]
+        [InlineData(1, "There is no configuration data for the service")]
+        [InlineData(2, "The service credentials are incorrect")]
+        [InlineData(3, "The service has not loaded any mailboxes to process")]
+        public void StartIsRefusedUntilEverythingIsSetUp(int stepsDone, string refusal)
+        {
+            using (var directory = new LdapDirectoryStandIn("DC=example,DC=local", "svc\tpw"))
+            {
+                if (stepsDone > 0)
+                {
+                    Directory.CreateDirectory(Path.Combine(_folder, "eventlog", "Application", SourceName));
+                }
+                if (stepsDone > 1)
+                {
+                    new SvcConfigurationProviderDBManager().WriteConfigurationToDB(new Uri(_folder).AbsoluteUri, directory.Host);
+                }
+                if (stepsDone > 2)
+                {
+                    CredentialStoreStandIn.Store("svc@example.local", "pw", "svc", "pw");
+                }
+
+                string logged = Run();
+
+                Assert.Contains(refusal, logged);
+                Assert.DoesNotContain("Scanner created", logged);
+                Assert.Contains("Service shutting down", logged);
+            }
+        }
+
+        [Fact]
+        public void RunOptimisesTheListedMailboxesReportsAndStops()
+        {
+            string store = Path.Combine(_folder, "store");
+            CopyFolder(Path.Combine(RepoRoot(), "stubs", "sample", "store", "carol@example.local"), Path.Combine(store, "carol@example.local"));
+            File.WriteAllText(Path.Combine(store, "account.txt"), "svc@example.local\npw\n");
+            Directory.CreateDirectory(Path.Combine(_folder, "eventlog", "Application", SourceName));
+            Sql("INSERT INTO Config.Settings VALUES (1, 2, 75, 1, 2, 75, 75, 1, 1, 1, 1, 1, 1, 0);" +
+                "INSERT INTO Config.FileTypeSettings VALUES (0, 1, 7); INSERT INTO Config.SelectedExtensions VALUES ('pdf');" +
+                "INSERT INTO State.UserAccount (Name, Status) VALUES ('carol@example.local', 0)");
+            using (var directory = new LdapDirectoryStandIn("DC=example,DC=local", "svc\tpw"))
+            {
+                new SvcConfigurationProviderDBManager().WriteConfigurationToDB(new Uri(store).AbsoluteUri, directory.Host);
+                CredentialStoreStandIn.Store("svc@example.local", "pw", "svc", "pw");
+                long lastReport = new DBHelper(ReportLocator.ReportLocation).GetLatestReportID();
+
+                string logged = Run();
+
+                Assert.Contains("Generating report...", logged);
+                Assert.True(new DBHelper(ReportLocator.ReportLocation).GetLatestReportID() > lastReport);
+                string item = File.ReadAllText(Path.Combine(store, "carol@example.local", "Top of Information Store", "Inbox", "welcome.item", "item.txt"));
+                Assert.Contains("| NXOpt |", item);
+            }
+        }
+
+        [Fact]
+        public void TestCredentialsArgumentReturnsWithoutRunning()
+        {
+            string current = Directory.GetCurrentDirectory();
+            typeof(Service1).Assembly.EntryPoint.Invoke(null, new object[] { new[] { "testcredentials" } });
+            Assert.Equal(current, Directory.GetCurrentDirectory());
+        }
+
+        [Fact]
+        public void InstallerRegistersTheManualServiceUnderTheLocalSystemAccount()
+        {
+            var installers = new BellaLixService.Installer().Installers;
+            Assert.Equal(ServiceAccount.LocalSystem, installers.OfType<ServiceProcessInstaller>().Single().Account);
+            var service = installers.OfType<ServiceInstaller>().Single();
+            Assert.Equal(ServiceStartMode.Manual, service.StartType);
+            Assert.Equal("NXExchangeOptimizerSvc", service.ServiceName);
+        }
+
+        private static string RepoRoot()
+        {
+            var dir = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
+            while (!File.Exists(Path.Combine(dir.FullName, "BackEnd.slnx")))
+            {
+                dir = dir.Parent;
+            }
+            return dir.FullName;
+        }
+
+        private static void CopyFolder(string from, string to)
+        {
+            foreach (string file in Directory.GetFiles(from, "*", SearchOption.AllDirectories))
+            {
+                string target = to + file.Substring(from.Length);
+                Directory.CreateDirectory(Path.GetDirectoryName(target));
+                File.Copy(file, target);
+            }
+        }
+    }
+}
