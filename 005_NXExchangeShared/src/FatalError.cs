@@ -75,6 +75,11 @@ namespace NXExchangeShared
                 UseShellExecute = true,
                 Verb = "open"
             };
+            // Mono's shell execute can't open a folder on Linux: hand it to the desktop's opener.
+            if (Environment.OSVersion.Platform == PlatformID.Unix)
+            {
+                startInfo = new System.Diagnostics.ProcessStartInfo("xdg-open", "\"" + strLogPath + "\"") { UseShellExecute = false };
+            }
 
             // Start process to open Explorer at defined location
             System.Diagnostics.Process.Start(startInfo);

@@ -205,6 +205,9 @@ namespace LdapDirectory
                 }
             }
 
+            // The whole answer goes out in one write: Mono's client reads the first entry and carries on,
+            // and a SearchResultDone arriving later races with its finalizers.
+            MemoryStream reply = new MemoryStream();
             int count = 0;
             foreach (Entry entry in candidates.Where(e => Matches(e, msg, filter)))
             {
@@ -216,11 +219,12 @@ namespace LdapDirectory
                         attrs.Add(Make(0x30, Str(attr.Key), Make(0x31, attr.Value.Select(Str).ToArray())));
                     }
                 }
-                Send(stream, id, 0x64, Str(entry.Dn), Make(0x30, attrs.ToArray()));
+                Send(reply, id, 0x64, Str(entry.Dn), Make(0x30, attrs.ToArray()));
                 count++;
             }
             Console.WriteLine("search '" + baseDn + "' scope " + scope + " attrs [" + string.Join(",", wanted) + "] -> " + count + " entries");
-            Send(stream, id, 0x65, Result(0, string.Empty));
+            Send(reply, id, 0x65, Result(0, string.Empty));
+            reply.WriteTo(stream);
         }
 
         private static bool SameDn(string a, string b)

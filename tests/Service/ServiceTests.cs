@@ -19,7 +19,6 @@ namespace BackEnd.Tests.Service
     {
         private const string SourceName = "NXPowerLite for Microsoft Exchange";
         private readonly string _folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "BackEnd.Tests.service-" + Guid.NewGuid())).FullName;
-        private readonly string _log = Path.Combine(NXLogger.GetLogPath(), "NXPowerLiteExchange.log");
 
         private class TestService : Service1
         {
@@ -63,15 +62,11 @@ namespace BackEnd.Tests.Service
         /// <summary>Starts the service, waits until it has stopped itself, and returns what it logged meanwhile.</summary>
         private string Run()
         {
-            long logged = File.Exists(_log) ? new FileInfo(_log).Length : 0;
+            long logged = MailboxStore.LogLength();
             var service = new TestService();
             service.Start();
             Assert.True(service.Stopped.WaitOne(TimeSpan.FromSeconds(60)), "the service did not stop itself");
-            using (var reader = new StreamReader(new FileStream(_log, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
-            {
-                reader.BaseStream.Seek(logged, SeekOrigin.Begin);
-                return reader.ReadToEnd();
-            }
+            return MailboxStore.ReadLog(logged);
         }
 
         [Theory]
@@ -107,26 +102,26 @@ namespace BackEnd.Tests.Service
         [Fact]
         public void RunOptimisesTheListedMailboxesReportsAndStops()
         {
-            string store = Path.Combine(_folder, "store");
-            CopyFolder(Path.Combine(RepoRoot(), "stubs", "sample", "store", "carol@example.local"), Path.Combine(store, "carol@example.local"));
-            File.WriteAllText(Path.Combine(store, "account.txt"), "svc@example.local\npw\n");
+            var store = new MailboxStore();
+            string item = store.Item("carol@example.local", "Inbox", "welcome", "Subject: Welcome\nIsRead: true\nReceived: -30\nAttachment: welcome.pdf",
+                MailboxStore.F("welcome.pdf", "%PDF-1.4 welcome"));
             Directory.CreateDirectory(Path.Combine(_folder, "eventlog", "Application", SourceName));
             Sql("INSERT INTO Config.Settings VALUES (1, 2, 75, 1, 2, 75, 75, 1, 1, 1, 1, 1, 1, 0);" +
                 "INSERT INTO Config.FileTypeSettings VALUES (0, 1, 7); INSERT INTO Config.SelectedExtensions VALUES ('pdf');" +
                 "INSERT INTO State.UserAccount (Name, Status) VALUES ('carol@example.local', 0)");
             using (var directory = new LdapDirectoryStandIn("DC=example,DC=local", "svc\tpw"))
             {
-                new SvcConfigurationProviderDBManager().WriteConfigurationToDB(new Uri(store).AbsoluteUri, directory.Host);
-                CredentialStoreStandIn.Store("svc@example.local", "pw", "svc", "pw");
+                new SvcConfigurationProviderDBManager().WriteConfigurationToDB(store.Url, directory.Host);
+                CredentialStoreStandIn.Store(MailboxStore.User, MailboxStore.Password, "svc", "pw");
                 long lastReport = new DBHelper(ReportLocator.ReportLocation).GetLatestReportID();
 
                 string logged = Run();
 
                 Assert.Contains("Generating report...", logged);
                 Assert.True(new DBHelper(ReportLocator.ReportLocation).GetLatestReportID() > lastReport);
-                string item = File.ReadAllText(Path.Combine(store, "carol@example.local", "Top of Information Store", "Inbox", "welcome.item", "item.txt"));
-                Assert.Contains("| NXOpt |", item);
+                Assert.NotNull(MailboxStore.Tag(item));
             }
+            store.Dispose();
         }
 
         [Fact]
@@ -145,26 +140,6 @@ namespace BackEnd.Tests.Service
             var service = installers.OfType<ServiceInstaller>().Single();
             Assert.Equal(ServiceStartMode.Manual, service.StartType);
             Assert.Equal("NXExchangeOptimizerSvc", service.ServiceName);
-        }
-
-        private static string RepoRoot()
-        {
-            var dir = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
-            while (!File.Exists(Path.Combine(dir.FullName, "BackEnd.slnx")))
-            {
-                dir = dir.Parent;
-            }
-            return dir.FullName;
-        }
-
-        private static void CopyFolder(string from, string to)
-        {
-            foreach (string file in Directory.GetFiles(from, "*", SearchOption.AllDirectories))
-            {
-                string target = to + file.Substring(from.Length);
-                Directory.CreateDirectory(Path.GetDirectoryName(target));
-                File.Copy(file, target);
-            }
         }
     }
 }

@@ -865,7 +865,9 @@ namespace NXExchangeShared.SQLiteDB
                 {
                     cmd.Connection = conn;
                     cmd.CommandText = MaxReportIDSQL;
-                    r = Convert.ToInt64(cmd.ExecuteScalar());
+                    // MAX over no reports is NULL: the id stays 0.
+                    object maxReportID = cmd.ExecuteScalar();
+                    r = maxReportID is DBNull ? 0 : Convert.ToInt64(maxReportID);
                 }
 
                 return r;
@@ -966,7 +968,8 @@ namespace NXExchangeShared.SQLiteDB
                     cmd.CommandText = SelectBeforeAndAfterTotalsSQL;                   
                     using (var rdr = cmd.ExecuteReader())
                     {
-                        if (rdr.Read())
+                        // SUM over no Totals rows is NULL: the reclaimed space stays 0.
+                        if (rdr.Read() && !rdr.IsDBNull(0))
                         {
                             // The columns are read by the expression text. SQLite names an
                             // unaliased result column after its expression, so renaming or
