@@ -113,12 +113,14 @@ namespace BackEnd.Tests.Service
             {
                 new SvcConfigurationProviderDBManager().WriteConfigurationToDB(store.Url, directory.Host);
                 CredentialStoreStandIn.Store(MailboxStore.User, MailboxStore.Password, "svc", "pw");
-                long lastReport = new DBHelper(ReportLocator.ReportLocation).GetLatestReportID();
+                var reports = new DBHelper(ReportLocator.ReportLocation);
+                reports.CreateAndInitDBIfRequired();
+                long lastReport = reports.GetLatestReportID();
 
                 string logged = Run();
 
                 Assert.Contains("Generating report...", logged);
-                Assert.True(new DBHelper(ReportLocator.ReportLocation).GetLatestReportID() > lastReport);
+                Assert.True(reports.GetLatestReportID() > lastReport);
                 Assert.NotNull(MailboxStore.Tag(item));
             }
             store.Dispose();
