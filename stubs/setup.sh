@@ -90,10 +90,10 @@ fi
 mono "$repo/stubs/LdapDirectory/bin/Debug/LdapDirectory.exe" "$port" "$run/ldap-users.txt" > "$run/ldap.log" 2>&1 &
 echo $! > "$run/ldap.pid"
 for i in 1 2 3 4 5 6 7 8 9 10; do
-    grep -q listening "$run/ldap.log" && break
+    grep -qs listening "$run/ldap.log" && break
     sleep 0.5
 done
-grep -q listening "$run/ldap.log" || { cat "$run/ldap.log"; exit 1; }
+grep -qs listening "$run/ldap.log" || { cat "$run/ldap.log"; exit 1; }
 
 # 6. The environment of the run.
 echo "export MONO_IOMAP=all"
