@@ -9,7 +9,7 @@ namespace SharedCS
     /// </summary>
     public static class NXLogger
     {
-        private const string LogFileName = "NXPowerLiteExchange.log";
+        private const string LogFileName = "ExchangeOptimiser.log";
         private static readonly object _sync = new object();
 
         /// <summary>

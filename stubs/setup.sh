@@ -1,5 +1,5 @@
 #!/bin/bash
-# Stands in for the NXPowerLite for Exchange dashboard (not in this repository), which configures the
+# Stands in for the service's configuration dashboard (not in this repository), which configures the
 # service before a run. Usage: bash stubs/setup.sh <run folder> (LDAP_PORT, default 3890, picks the port).
 # It registers the event-log source, copies the sample mailbox store (stubs/sample/store) into the run
 # folder, writes the service account and domain-controller credentials for the advapi32 stand-in, writes

@@ -8,7 +8,7 @@ namespace Valmeria.NXPowerLite
     public class NXPowerLiteException : Exception
     {
         public NXPowerLiteException(NXErr error)
-            : base("NXPowerLite engine call failed: " + error)
+            : base("Optimiser engine call failed: " + error)
         {
         }
 

@@ -10,7 +10,7 @@ namespace BackEnd.Tests.SharedCS
         private static string LogText()
         {
             // Shared read and write: other tests may be logging at the same time.
-            string path = Path.Combine(NXLogger.GetLogPath(), "NXPowerLiteExchange.log");
+            string path = Path.Combine(NXLogger.GetLogPath(), "ExchangeOptimiser.log");
             using (var stream = new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
             using (var reader = new StreamReader(stream))
             {

@@ -116,7 +116,7 @@ namespace BackEnd.Tests.Support
             return File.Exists(Log) ? new FileInfo(Log).Length : 0;
         }
 
-        private static readonly string Log = Path.Combine(global::SharedCS.NXLogger.GetLogPath(), "NXPowerLiteExchange.log");
+        private static readonly string Log = Path.Combine(global::SharedCS.NXLogger.GetLogPath(), "ExchangeOptimiser.log");
 
         public static string ReadLog(long from)
         {
