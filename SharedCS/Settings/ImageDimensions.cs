@@ -1,8 +1,7 @@
 namespace SharedCS.Settings
 {
     /// <summary>
-    /// The target screen sizes the image settings choose by index; an index outside the table
-    /// takes the nearest end.
+    /// The target screen sizes the image settings choose by index.
     /// </summary>
     public static class ImageDimensions
     {
@@ -11,17 +10,12 @@ namespace SharedCS.Settings
 
         public static int GetImageWidthFromIndex(int index)
         {
-            return Widths[Clamp(index)];
+            return Widths[index];
         }
 
         public static int GetImageHeightFromIndex(int index)
         {
-            return Heights[Clamp(index)];
-        }
-
-        private static int Clamp(int index)
-        {
-            return index < 0 ? 0 : index >= Widths.Length ? Widths.Length - 1 : index;
+            return Heights[index];
         }
     }
 }

@@ -12,7 +12,7 @@
 //
 // Answers: bind (anonymous; or an entry's name as name, DN, userPrincipalName, NETBIOS\name or
 // name@dns.domain with its password, else 49 invalidCredentials), search of base "" or "rootDSE"
-// (defaultNamingContext) and of base/one-level/subtree under the naming context with and, or, not,
+// (defaultNamingContext) and of base/one-level/subtree under the naming context with and,
 // equality and presence filters, returning the requested attributes (all for none or "*"), and unbind.
 using System;
 using System.Collections.Generic;
@@ -249,17 +249,12 @@ namespace LdapDirectory
             switch (filter.Tag)
             {
                 case 0xA0:
-                case 0xA1:
-                    bool all = true, any = false;
+                    bool all = true;
                     while (pos < filter.End)
                     {
-                        bool m = Matches(entry, msg, Read(msg, ref pos));
-                        all &= m;
-                        any |= m;
+                        all &= Matches(entry, msg, Read(msg, ref pos));
                     }
-                    return filter.Tag == 0xA0 ? all : any;
-                case 0xA2:
-                    return !Matches(entry, msg, Read(msg, ref pos));
+                    return all;
                 case 0xA3:
                     string name = Text(msg, Read(msg, ref pos));
                     return entry.Has(name, Text(msg, Read(msg, ref pos)));

@@ -23,6 +23,7 @@
 #include <stdlib.h>
 #include <string.h>
 #include <sys/stat.h>
+#include "utf16.h"
 
 #define ERROR_NOT_FOUND 1168
 #define ERROR_LOGON_FAILURE 1326
@@ -53,31 +54,6 @@ typedef struct
     WCHAR *TargetAlias;
     WCHAR *UserName;
 } CREDENTIALW;
-
-/* UTF-16 (may be NULL) to UTF-8 in out (size n). */
-static void to_utf8(const WCHAR *s, char *out, size_t n)
-{
-    size_t o = 0;
-    for (; s && *s; s++)
-    {
-        uint32_t c = *s;
-        if (c >= 0xD800 && c < 0xDC00 && s[1] >= 0xDC00 && s[1] < 0xE000)
-        {
-            c = 0x10000 + ((c - 0xD800) << 10) + (*++s - 0xDC00);
-        }
-        static const unsigned char lead[] = {0, 0, 0xC0, 0xE0, 0xF0};
-        char b[4];
-        int len = c < 0x80 ? 1 : c < 0x800 ? 2 : c < 0x10000 ? 3 : 4;
-        for (int i = len - 1; i > 0; i--, c >>= 6)
-            b[i] = (char)(0x80 | (c & 0x3F));
-        b[0] = (char)(lead[len] | c);
-        if (o + len >= n)
-            break;
-        memcpy(out + o, b, len);
-        o += len;
-    }
-    out[o] = 0;
-}
 
 /* UTF-8 to UTF-16 in out (room for n units, may be NULL to count); returns the units needed
    without the terminator. */

@@ -9,6 +9,7 @@
 #include <stdio.h>
 #include <stdlib.h>
 #include <string.h>
+#include "utf16.h"
 
 enum { NX_OK = 0, NX_ERR_INVALID_ARGUMENT = 1, NX_ERR_INVALID_HANDLE = 2, NX_ERR_NOT_INITIALIZED = 3 };
 enum { NX_SUCCESS = 0, NX_USER_CANCELLED = 2000, FILE_IS_CORRUPT = 2010 };
@@ -69,21 +70,6 @@ SETTING(JPEGQualityPDF, jpeg_quality_pdf)
 
 int NXOptGetTargetScreenHeightPowerPoint(optimizer *h, int *value) { if (!h) return NX_ERR_INVALID_HANDLE; *value = h->screen_height_ppt; return NX_OK; }
 int NXOptGetTargetScreenWidthPowerPoint(optimizer *h, int *value) { if (!h) return NX_ERR_INVALID_HANDLE; *value = h->screen_width_ppt; return NX_OK; }
-
-/* UTF-16 (as marshalled for LPWStr) to UTF-8. */
-static void to_utf8(const uint16_t *in, char *out, size_t size)
-{
-    size_t n = 0;
-    for (; in && *in && n + 4 < size; in++) {
-        uint32_t c = *in;
-        if (c >= 0xD800 && c < 0xDC00 && in[1] >= 0xDC00 && in[1] < 0xE000) { c = 0x10000 + ((c - 0xD800) << 10) + (in[1] - 0xDC00); in++; }
-        if (c < 0x80) out[n++] = (char)c;
-        else if (c < 0x800) { out[n++] = (char)(0xC0 | c >> 6); out[n++] = (char)(0x80 | (c & 0x3F)); }
-        else if (c < 0x10000) { out[n++] = (char)(0xE0 | c >> 12); out[n++] = (char)(0x80 | (c >> 6 & 0x3F)); out[n++] = (char)(0x80 | (c & 0x3F)); }
-        else { out[n++] = (char)(0xF0 | c >> 18); out[n++] = (char)(0x80 | (c >> 12 & 0x3F)); out[n++] = (char)(0x80 | (c >> 6 & 0x3F)); out[n++] = (char)(0x80 | (c & 0x3F)); }
-    }
-    out[n] = 0;
-}
 
 int NXOptSetArchiveEntryExtensionFilter(optimizer *h, const uint16_t *filter)
 {

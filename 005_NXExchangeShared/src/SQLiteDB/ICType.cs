@@ -19,13 +19,11 @@ namespace NXExchangeShared.SQLiteDB
         public string ItemCounterTypeID
         {
             get { return mItemCounterTypeID; }
-            set { mItemCounterTypeID = value; }
         }
 
         public Int64 Sequence
         {
             get { return mSequence; }
-            set { mSequence = value; }
         }
     }
 }

@@ -24,12 +24,10 @@ namespace SharedCS.ServiceConfig.Model
         private const int LOGON32_PROVIDER_DEFAULT = 0;
 
         private readonly string _serviceName;
-        private readonly ServiceController _controller;
 
         public ServiceConfigModel(string serviceName, ServiceController controller)
         {
             _serviceName = serviceName;
-            _controller = controller;
         }
 
         /// <summary>
