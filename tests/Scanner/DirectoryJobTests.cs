@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.Linq;
 using BackEnd.Tests.Support;
 using NXExchangeScannerFramework;
@@ -48,26 +47,6 @@ namespace BackEnd.Tests.Scanner
             "pc\tpw\tobjectClass=computer\tobjectCategory=person\tmail=pc@example.local",
         };
 
-        /// <summary>
-        /// Runs the scan in a new application domain whose program .config has these appSettings.
-        /// </summary>
-        private static string RunWithAppSettings(string appSettings, string host)
-        {
-            string config = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".config");
-            File.WriteAllText(config, "<configuration><appSettings>" + appSettings + "</appSettings></configuration>");
-            AppDomain domain = AppDomain.CreateDomain("mailboxes", null,
-                new AppDomainSetup { ApplicationBase = AppDomain.CurrentDomain.BaseDirectory, ConfigurationFile = config });
-            try
-            {
-                return ((DirectoryScan)domain.CreateInstanceAndUnwrap(typeof(DirectoryScan).Assembly.FullName, typeof(DirectoryScan).FullName)).Run(host);
-            }
-            finally
-            {
-                AppDomain.Unload(domain);
-                File.Delete(config);
-            }
-        }
-
         [Theory]
         [InlineData("", "alice@example.local bob@example.local carol@example.local|False|")]
         [InlineData("<add key='Mailbox1' value='Carol@Example.local'/><add key='Mailbox2' value=''/><add key='Mailbox5' value='alice@example.local'/>",
@@ -78,7 +57,7 @@ namespace BackEnd.Tests.Scanner
             {
                 CredentialStoreStandIn.Store("svc@example.local", "Pa55", "admin@example.local", "Adm1n");
 
-                Assert.Equal(expected, RunWithAppSettings(appSettings, ldap.Host));
+                Assert.Equal(expected, AppSettingsDomain.Run<DirectoryScan, string>(appSettings, scan => scan.Run(ldap.Host)));
             }
         }
 

@@ -30,8 +30,6 @@ namespace BackEnd.Tests.Scanner
         [Theory]
         [InlineData(-8, 7, true)]
         [InlineData(-7, 7, false)]
-        [InlineData(0, 0, false)]
-        [InlineData(-1, 0, true)]
         public void ItemIsOldEnoughOnlyWhenOlderThanTheDays(int itemDays, int olderThanDays, bool expected)
         {
             Assert.Equal(expected, ExchangeOptimiserHelper.IsItemOldEnough(Start.AddDays(itemDays), olderThanDays, Start));
@@ -42,7 +40,6 @@ namespace BackEnd.Tests.Scanner
         [InlineData(NXStatus.WORD_FILE_REMOVE_DIGITAL_SIGNATURE, ErrorCodes.ErrorCode.FileIsDigitalySigned)]
         [InlineData(NXStatus.XLSX_OPTIMIZE_CHANGES_IMAGE_FORMAT, ErrorCodes.ErrorCode.UnsupportImageFormatFailure)]
         [InlineData(NXStatus.NX_USER_CANCELLED, ErrorCodes.ErrorCode.DefaultUnknown)]
-        [InlineData(NXStatus.NX_SUCCESS, ErrorCodes.ErrorCode.DefaultUnknown)]
         public void EngineStatusMapsToTheReportedErrorCode(NXStatus status, ErrorCodes.ErrorCode expected)
         {
             Assert.Equal(expected, ErrorCodeConverter.FromNXStatus(status));

@@ -95,11 +95,11 @@ namespace BackEnd.Tests.Shared
         [Theory]
         [InlineData(@"CONTOSO\svc", "Pa55", true)]
         [InlineData(@"CONTOSO\svc", "wrong", false)]
-        [InlineData("svc", "Pa55", false)]
+        [InlineData("svc@contoso.local", "Pa55", true)]
         public void ServiceLogonIsValidatedByWindows(string user, string password, bool valid)
         {
             string users = Path.GetTempFileName();
-            File.WriteAllText(users, "CONTOSO\\svc\tPa55\n");
+            File.WriteAllText(users, "CONTOSO\\svc\tPa55\nsvc@contoso.local\tPa55\n");
             Environment.SetEnvironmentVariable("NX_LOGON_USERS", users);
             try
             {

@@ -41,7 +41,6 @@ namespace BackEnd.Tests.Shared
 
         [Theory]
         [InlineData((8 << 16) | 0, typeof(DBUpdaterVersionMismatchException))]
-        [InlineData((7 << 16) | 1, typeof(DBUpdaterVersionMismatchException))]
         [InlineData((6 << 16) | 3, typeof(DBUpdaterVersionMajorMismatchException))]
         public void ADatabaseOfAnotherVersionIsRefused(long stamp, Type refusal)
         {

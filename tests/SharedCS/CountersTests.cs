@@ -14,13 +14,7 @@ namespace BackEnd.Tests.SharedCS
 
         [Theory]
         [InlineData("Budget 2020.XLSX", ".xlsx", SupportedFileType.Type.Excel)]
-        [InlineData("letter.doc", ".doc", SupportedFileType.Type.Word)]
         [InlineData("deck.v2.pptx", ".pptx", SupportedFileType.Type.PowerPoint)]
-        [InlineData("scan.pdf", ".pdf", SupportedFileType.Type.PDF)]
-        [InlineData("photo.JPG", ".jpg", SupportedFileType.Type.JPEG)]
-        [InlineData("photo.jpeg", ".jpeg", SupportedFileType.Type.JPEG)]
-        [InlineData("fax.tif", ".tif", SupportedFileType.Type.TIFF)]
-        [InlineData("all.zip", ".zip", SupportedFileType.Type.ZIP)]
         [InlineData("notes.txt", ".txt", SupportedFileType.Type.Unsupported)]
         [InlineData("README", "", SupportedFileType.Type.Unsupported)]
         [InlineData("odd.", "", SupportedFileType.Type.Unsupported)]

@@ -1,5 +1,5 @@
 using System;
-using System.IO;
+using BackEnd.Tests.Support;
 using SharedCS;
 using Xunit;
 
@@ -7,17 +7,6 @@ namespace BackEnd.Tests.SharedCS
 {
     public class NXLoggerTests
     {
-        private static string LogText()
-        {
-            // Shared read and write: other tests may be logging at the same time.
-            string path = Path.Combine(NXLogger.GetLogPath(), "ExchangeOptimiser.log");
-            using (var stream = new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
-            using (var reader = new StreamReader(stream))
-            {
-                return reader.ReadToEnd();
-            }
-        }
-
         [Fact]
         public void EntryHasTimeLevelAndMessageAndIsTheLastMessage()
         {
@@ -26,7 +15,7 @@ namespace BackEnd.Tests.SharedCS
             NXLogger.LogInfo(msg);
 
             Assert.Equal(msg, NXLogger.GetLastMessage());
-            Assert.Matches(@"(?m)^\d{4}-\d\d-\d\d \d\d:\d\d:\d\d\.\d{3} INFO  " + msg + "\r?$", LogText());
+            Assert.Matches(@"(?m)^\d{4}-\d\d-\d\d \d\d:\d\d:\d\d\.\d{3} INFO  " + msg + "\r?$", MailboxStore.ReadLog(0));
         }
 
         [Fact]
@@ -46,8 +35,8 @@ namespace BackEnd.Tests.SharedCS
             Assert.StartsWith("Failed to optimize attachment. UPN: a@b " + id, last);
             Assert.Contains("System.InvalidOperationException: boom " + id, last);
             Assert.Contains(nameof(ExceptionEntryHasTypeMessageStackAndCallersMessageAndContext), last);
-            Assert.Contains(" FATAL Failed to optimize attachment. UPN: a@b " + id, LogText());
-            Assert.Contains(last, LogText());
+            Assert.Contains(" FATAL Failed to optimize attachment. UPN: a@b " + id, MailboxStore.ReadLog(0));
+            Assert.Contains(last, MailboxStore.ReadLog(0));
         }
     }
 }
