@@ -1,4 +1,6 @@
+using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using BackEnd.Tests.Support;
 using Microsoft.Exchange.WebServices.Data;
@@ -36,6 +38,15 @@ namespace BackEnd.Tests.Shared
                 var refused = Assert.Throws<ServiceRequestException>(() => Service(store, "wrong").AuthenticateCredentials());
                 Assert.Contains("401", refused.Message);
             }
+        }
+
+        [Fact]
+        public void AFolderBindTheServerCannotAnswerFailsWithItsRequestError()
+        {
+            var service = new NXExchangeService();
+            service.SetProperties("file://" + Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N")), new WebCredentials("svc", MailboxStore.Password, "example.local"));
+
+            Assert.Throws<ServiceRequestException>(() => service.GetIdOfWellKnownFolderName(WellKnownFolderName.MsgFolderRoot));
         }
 
         [Fact]

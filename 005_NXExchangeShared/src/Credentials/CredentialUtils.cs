@@ -20,13 +20,15 @@ namespace NXExchangeShared.Credentials
             string directoryPath = "LDAP://" + server;
 
             // Anonymous? This is because the searcher runs in the context of the logged in user, hence there's no need to provide credentials:
-            DirectoryEntry rootEntry = new DirectoryEntry(directoryPath + "/rootDSE", null, null,
-                AuthenticationTypes.Anonymous);
-            
-            // The root DSE is read anonymously to find the domain's naming context, for example
-            // "DC=corp,DC=local". This throws if the server cannot be reached or the attribute is
-            // missing.
-            string defaultNamingContext = rootEntry.Properties["defaultNamingContext"].Value.ToString();            
+            string defaultNamingContext;
+            using (DirectoryEntry rootEntry = new DirectoryEntry(directoryPath + "/rootDSE", null, null,
+                AuthenticationTypes.Anonymous))
+            {
+                // The root DSE is read anonymously to find the domain's naming context, for example
+                // "DC=corp,DC=local". This throws if the server cannot be reached or the attribute is
+                // missing.
+                defaultNamingContext = rootEntry.Properties["defaultNamingContext"].Value.ToString();
+            }
             string connectionString = directoryPath + "/" + defaultNamingContext;
             
             DirectoryEntry credentials = null;

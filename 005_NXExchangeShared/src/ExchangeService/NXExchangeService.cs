@@ -171,6 +171,7 @@ namespace NXExchangeShared.ExchangeService
             System.Threading.Thread.Sleep(1000);
           }
           ExchangeConnectionErrorType exchangeConnError = TestExchangeAccount(out strErrorTemp, ia.UserPrincipalName);
+          hadError = false;
 
           // ErrorNoImpersonationRights is the only exchangeConnError that it makes any sense to try again
           if (ExchangeConnectionErrorType.ErrorNoImpersonationRights == exchangeConnError)
@@ -249,8 +250,7 @@ namespace NXExchangeShared.ExchangeService
       // returns them.
       List<KeyValuePair<FolderId, string>> folderIdsToScan = new List<KeyValuePair<FolderId, string>>();
 
-      // FolderBind returns null when SetProperties has not run, or when a ServiceRequestException
-      // passes the authorisation check. In either case iRootFolder.Id below throws.
+      // FolderBind returns null when SetProperties has not run; iRootFolder.Id below then throws.
       Folder iRootFolder = FolderBind(rootFolderName);
       folderIdsToScan.Add(new KeyValuePair<FolderId, string>(iRootFolder.Id, iRootFolder.DisplayName));
 
@@ -597,8 +597,9 @@ namespace NXExchangeShared.ExchangeService
       catch (ServiceRequestException sre)
       {
         SharedCS.NXLogger.LogException(sre, false, "ServiceRequestException has been caught", string.Empty);
-        // If this does not throw, no retry is made and the method returns null.
+        // If this does not throw, the bind gets one retry like any other failure.
         AuthorisationUtils.ThrowIfNotAuthorised(sre);
+        needToRetryNetworkCall = true;
       }
       catch (Exception e)
       {

@@ -95,14 +95,15 @@ namespace NXExchangeShared.SQLiteDB
                 using (SQLiteCommand itemCounterTypesCommand = conn.CreateCommand())
                 {
                     itemCounterTypesCommand.CommandText = ReportDBItemCounterTypesSQL;
-                    // The reader is not disposed here; it is left for the connection's disposal.
-                    SQLiteDataReader reader = itemCounterTypesCommand.ExecuteReader();
-                    List<string> itemCounterTypeNames = new List<string>();
-                    while (reader.Read())
+                    using (SQLiteDataReader reader = itemCounterTypesCommand.ExecuteReader())
                     {
-                        itemCounterTypeNames.Add(reader["Name"] as string);
+                        List<string> itemCounterTypeNames = new List<string>();
+                        while (reader.Read())
+                        {
+                            itemCounterTypeNames.Add(reader["Name"] as string);
+                        }
+                        return itemCounterTypeNames;
                     }
-                    return itemCounterTypeNames;
                 }
             }
         }

@@ -247,12 +247,11 @@ namespace NXExchangeShared.SQLiteDB
             // this check.
             if (conn == null)
             {
-                // The connection is assigned through the ref before Open, so if opening or any
-                // later step throws, the field keeps the partly set up connection and it is not
-                // set up again on the next call.
-                conn = new SQLiteConnection(dbConnection);
-                conn.Open();
-                using (SQLiteCommand cmd = conn.CreateCommand())
+                // The connection is assigned through the ref only once it is set up, so if
+                // opening or any later step throws, the next call sets it up again.
+                SQLiteConnection newConn = new SQLiteConnection(dbConnection);
+                newConn.Open();
+                using (SQLiteCommand cmd = newConn.CreateCommand())
                 {
                     foreach (string attachDatabaseSQL in attachDatabaseSQLStrings)
                     {
@@ -293,6 +292,7 @@ namespace NXExchangeShared.SQLiteDB
                     cmd.CommandText = CreateTableItemCounterSQL;
                     cmd.ExecuteNonQuery();
                 }
+                conn = newConn;
             }
 
             // The shared connection is never closed or disposed here; callers must not dispose it.

@@ -79,11 +79,10 @@ namespace NXExchangeShared.Scanner
                     // Add account name to status list.
                     foreach (string name in names)
                     {
-                        // The same command and parameter collection are reused for every name.
-                        // AddWithValue appends to the collection on each pass, so after the first
-                        // name the parameter list holds duplicates, and which value is bound
-                        // depends on the provider.
+                        // The same command is reused for every name; its parameters are cleared
+                        // first, so each insert binds only this name's values.
                         command.CommandText = InsertIntoUserAccountSQL;
+                        command.Parameters.Clear();
 
                         command.Parameters.AddWithValue("@Name", name);
                         command.Parameters.AddWithValue("@Status", MailboxStatus.NoState);

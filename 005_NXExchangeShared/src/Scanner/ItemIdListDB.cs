@@ -59,7 +59,7 @@ namespace NXExchangeShared.Scanner
         /// <param name="collection"></param>
         public void Add(IEnumerable<string> collection)
         {
-            // Reset must be called first; it is what creates the list, and Commit leaves it null.
+            // Reset must be called first; it is what creates the list.
             _itemIdStrings.AddRange(collection);
             _needsCommit = true;
         }
@@ -70,13 +70,11 @@ namespace NXExchangeShared.Scanner
         public void Commit()
         {
             // Ids are inserted in a single transaction; if the insert throws, the buffer keeps its
-            // ids.
-            _needsCommit = false;
+            // ids and the list still needs a commit.
             InsertIntoCurrentMailboxItem(_itemIdStrings);
+            _needsCommit = false;
             // Prevent the items being added twice
             _itemIdStrings.Clear();
-            // Further Add calls need Reset again before they can run.
-            _itemIdStrings = null;
         }
 
         /// <summary>
