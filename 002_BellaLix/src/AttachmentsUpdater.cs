@@ -104,13 +104,14 @@ namespace BellaLix
                 //log to event log
                 NXEventLogger.LogDetectFatal(NXLogger.GetLastMessage());
 
-                // The detail message assumes an email message and at least one matched attachment.
+                // Sender and recipient are left empty for an item that is not an email message, and
+                // the attachment details for a failure before any attachment matched.
                 EmailMessage emailItem = boundItem as EmailMessage;
                 string attDetails = String.Format("Attachment filename: {0}, Attachment size: {1}",
-                    attachment.Name, attachment.Size);
+                    attachment?.Name, attachment?.Size);
                 throw new NXPowerLiteFatalException(String.Format("Failed to remove attachments in memory. ITEM DETAILS: Subject: {0}, Creation Date: {1}, Sent Date: {2}, Received Date: {3}, Sender: {4}, Recipient: {5}.  Last processed ATTACHMENT DETAILS: {6}",
-                    emailItem.Subject, emailItem.DateTimeCreated,
-                    emailItem.DateTimeSent, emailItem.DateTimeReceived, emailItem.Sender, emailItem.ReceivedBy,
+                    boundItem.Subject, boundItem.DateTimeCreated,
+                    boundItem.DateTimeSent, boundItem.DateTimeReceived, emailItem?.Sender, emailItem?.ReceivedBy,
                     attDetails),
                     NXPowerLiteFatalException.FatalExceptionType.FatalExceptionMustRethrow);
             }

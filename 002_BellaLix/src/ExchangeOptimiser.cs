@@ -170,9 +170,10 @@ namespace BellaLix
             }
             catch (ServiceRequestException ex)
             {
-                // Authorisation failures are raised from here. Other service request failures are
-                // not rethrown at this point.
+                // Authorisation failures are raised as such; any other failure is rethrown, so a
+                // download that did not complete is never optimised.
                 AuthorisationUtils.ThrowIfNotAuthorised(ex);
+                throw;
             }
             // The original size is measured from the downloaded temp file rather than attach.Size.
             // The two can differ, and the success log records both.

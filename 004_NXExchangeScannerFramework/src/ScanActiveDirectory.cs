@@ -88,25 +88,27 @@ namespace NXExchangeScannerFramework
 				// limit.
 				directorySearcher.PageSize = 1000;
 
-				SearchResultCollection results = directorySearcher.FindAll();
-				if (null != results)
+				using (SearchResultCollection results = directorySearcher.FindAll())
 				{
-					List<string> emailAddresses = new List<string>();
-
-					foreach (SearchResult result in results)
+					if (null != results)
 					{
-						// Entries with no account name or no mail attribute are left out. Only the
-						// first mail value is used.
-						if (result.Properties.Contains("samaccountname") && result.Properties.Contains("mail"))
+						List<string> emailAddresses = new List<string>();
+
+						foreach (SearchResult result in results)
 						{
-							if (!SkipMailbox((string)(result.Properties["mail"][0])))
+							// Entries with no account name or no mail attribute are left out. Only the
+							// first mail value is used.
+							if (result.Properties.Contains("samaccountname") && result.Properties.Contains("mail"))
 							{
-								emailAddresses.Add((string)(result.Properties["mail"][0]));
+								if (!SkipMailbox((string)(result.Properties["mail"][0])))
+								{
+									emailAddresses.Add((string)(result.Properties["mail"][0]));
+								}
 							}
 						}
-					}
 
-					_iAccountListInitialiser.InitialiseAccountList(emailAddresses);
+						_iAccountListInitialiser.InitialiseAccountList(emailAddresses);
+					}
 				}
 			}
 		}

@@ -321,6 +321,8 @@ namespace NXExchangeScannerFramework
             {
                 string msg = "An error occurred just before the scanning of accounts began.";
                 NXLogger.LogException(ex, false, msg, context.ToString());
+                // Reported as a failed scan, not a finished one.
+                this._enumScanFinishState = ScanFinishState.FatalException;
             }
         }
 

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -6,6 +7,8 @@ using System.Text.RegularExpressions;
 using System.Threading;
 using BackEnd.Tests.Optimizer;
 using BackEnd.Tests.Support;
+using BellaLix;
+using Microsoft.Exchange.WebServices.Data;
 using NXActiveDirectory;
 using NXExchangeScannerFramework;
 using NXExchangeShared.Scanner;
@@ -221,7 +224,44 @@ namespace BackEnd.Tests.Scanner
             Assert.Equal(fatal == null ? "itemsError|1" : "", ItemCounters(previous + 1));
             Assert.Equal(Ann + (fatal == null ? "|Completed" : "|PartialOther"), Rows("SELECT Name, MailboxStatusID FROM Mailbox WHERE ReportID=@id", previous + 1));
         }
-    
+
+        [Fact]
+        public void AScanThatFailsBeforeTheMailboxesIsReportedAsAnError()
+        {
+            ScanRig.Reset(false, "pdf", Ann);
+            Handler handler = new Handler();
+
+            ScanRig.Run(ScanRig.Scanner(_store, null, handler, ""));
+
+            Assert.Equal(ReportStatus.Error, Assert.Single(handler.FinishedWith));
+        }
+
+        [Fact]
+        public void AnAttachmentThatCannotBeDownloadedIsNotOptimised()
+        {
+            ScanRig.Reset(false, "pdf");
+            string item = _store.Item(Ann, "Inbox", "x", ReadOld + "Attachment: a.pdf", F("a.pdf", Pdf));
+            var service = new ExchangeService(ExchangeVersion.Exchange2010_SP1)
+            {
+                Url = new Uri(_store.Url), Credentials = new WebCredentials(MailboxStore.User, MailboxStore.Password, string.Empty),
+                ImpersonatedUserId = new ImpersonatedUserId(ConnectingIdType.SmtpAddress, Ann)
+            };
+            Item bound = Item.Bind(service, new ItemId(item.Substring(_store.Root.Length + 1)), new PropertySet(BasePropertySet.FirstClassProperties));
+            service.Url = new Uri(_store.Url + "-unreachable");
+            var remove = new List<Microsoft.Exchange.WebServices.Data.Attachment>();
+            string name;
+            ulong before, after;
+            ErrorCodes.ErrorCode error;
+
+            using (var temp = new TempFileManager(new ContextInfo()))
+            {
+                Assert.Throws<ServiceRequestException>(() => new ExchangeOptimiser().OptimizeAttachment(temp, bound.Attachments[0], bound, new PersistedSettingsDB(),
+                    new PersistedFileTypesDB(), DateTime.Now, new ContextInfo(), ref remove, out name, out before, out after, out error));
+            }
+            Assert.Empty(remove);
+            Assert.Equal(1, bound.Attachments.Count);
+        }
+
         [Theory]
         [InlineData(null, "ErrorOther")]
         [InlineData("Archive", "ErrorDoesNotExist")]

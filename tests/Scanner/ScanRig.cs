@@ -65,14 +65,15 @@ namespace BackEnd.Tests.Scanner
         }
 
         /// <summary>
-        /// A scanner made as SvcThreadWorker.DoWork makes it, with the given visitor (null: the optimiser visitor).
+        /// A scanner made as SvcThreadWorker.DoWork makes it, with the given visitor (null: the optimiser visitor)
+        /// and ExchangeURL (null: the store's).
         /// </summary>
-        public static ScanExchange Scanner(MailboxStore store, INXItemVisitor visitor = null, Handler handler = null)
+        public static ScanExchange Scanner(MailboxStore store, INXItemVisitor visitor = null, Handler handler = null, string url = null)
         {
             CredentialsModel credentials = new CredentialsModel(false)
             {
                 ExchangeCredentials = new WebCredentials(MailboxStore.User, MailboxStore.Password, string.Empty),
-                EwsUrl = store.Url, Host = "127.0.0.1", EwsUsername = MailboxStore.User
+                EwsUrl = url ?? store.Url, Host = "127.0.0.1", EwsUsername = MailboxStore.User
             };
             ActiveDirectoryNameListDB accounts = new ActiveDirectoryNameListDB();
             PersistedSettingsDB settings = new PersistedSettingsDB();
