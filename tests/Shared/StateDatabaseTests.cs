@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
 using BackEnd.Tests.Support;
@@ -59,8 +60,10 @@ namespace BackEnd.Tests.Shared
             list.Commit();
             list.Add(new[] { "sent-1" });
             list.Commit();
+            List<string> committed = list.GetNextItemIds(10);
+            list.Reset();
 
-            Assert.Equal(new[] { "inbox-1", "sent-1" }, list.GetNextItemIds(10));
+            Assert.Equal(new[] { "inbox-1", "sent-1" }, committed);
         }
     }
 }
