@@ -1,9 +1,9 @@
 /*
- * Stand-in for nxcapi.dll, the optimiser engine that part 001 wraps.
+ * Stand-in for nxcapi.dll, the optimiser engine that Valmeria.NXPowerLite wraps.
  * It implements only the entry points the Optimizer wrapper calls. Settings are kept per handle.
  * Optimising copies the input to the output; when JPEG metadata removal is allowed and the input
  * is a JPEG, its APP1..APP15 and COM segments are dropped. The output is never larger than the
- * input. Codes match the NXErr and NXStatus enums of 001_ValmeriaNXPowerLite.
+ * input. Codes match the NXErr and NXStatus enums of Valmeria.NXPowerLite.
  */
 #include <stdint.h>
 #include <stdio.h>
