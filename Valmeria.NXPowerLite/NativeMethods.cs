@@ -11,7 +11,7 @@ namespace Valmeria.NXPowerLite
         [System.Runtime.InteropServices.DllImport("nxcapi.dll")]
         internal static extern NXErr NXOptTerminate();
         [System.Runtime.InteropServices.DllImport("nxcapi.dll")]
-        internal static extern NXErr NXOptCreate(out NXOptSafeHandle rawHandle);
+        internal static extern NXErr NXOptCreate(out NXOptSafeHandle handle);
         /// <summary>
         /// This reliability contract lets the release be called inside a constrained execution
         /// region, such as a handle's release path. It takes a raw IntPtr because the safe handle
@@ -21,127 +21,127 @@ namespace Valmeria.NXPowerLite
         [System.Runtime.InteropServices.DllImport("nxcapi.dll")]
         internal static extern NXErr NXOptRelease(out System.IntPtr rawHandle);
         [System.Runtime.InteropServices.DllImport("nxcapi.dll")]
-        internal static extern NXErr NXOptOptimize(NXOptSafeHandle rawHandle, [System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.LPWStr)] string inputFile, [System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.LPWStr)] string outputFile, ref NXStatus nxStatus);
+        internal static extern NXErr NXOptOptimize(NXOptSafeHandle handle, [System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.LPWStr)] string inputFile, [System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.LPWStr)] string outputFile, ref NXStatus nxStatus);
         [System.Runtime.InteropServices.DllImport("nxcapi.dll")]
-        internal static extern NXErr NXOptOptimizeEx(NXOptSafeHandle rawHandle, [System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.LPWStr)] string inputFile, [System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.LPWStr)] string outputFile, ref NXStatus nxStatus, Optimizer.NXProgressCallback progressCallback, Optimizer.NXCancelCallback cancelCallback, System.IntPtr data);
+        internal static extern NXErr NXOptOptimizeEx(NXOptSafeHandle handle, [System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.LPWStr)] string inputFile, [System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.LPWStr)] string outputFile, ref NXStatus nxStatus, Optimizer.NXProgressCallback progressCallback, Optimizer.NXCancelCallback cancelCallback, System.IntPtr data);
         [System.Runtime.InteropServices.DllImport("nxcapi.dll")]
-        internal static extern NXErr NXOptOptimizeAndReplace(NXOptSafeHandle rawHandle, [System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.LPWStr)] string file, ref NXStatus nxStatus);
+        internal static extern NXErr NXOptOptimizeAndReplace(NXOptSafeHandle handle, [System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.LPWStr)] string file, ref NXStatus nxStatus);
         [System.Runtime.InteropServices.DllImport("nxcapi.dll")]
-        internal static extern NXErr NXOptOptimizeAndReplaceEx(NXOptSafeHandle rawHandle, [System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.LPWStr)] string file, ref NXStatus nxStatus, Optimizer.NXProgressCallback progressCallback, Optimizer.NXCancelCallback cancelCallback, System.IntPtr data);
+        internal static extern NXErr NXOptOptimizeAndReplaceEx(NXOptSafeHandle handle, [System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.LPWStr)] string file, ref NXStatus nxStatus, Optimizer.NXProgressCallback progressCallback, Optimizer.NXCancelCallback cancelCallback, System.IntPtr data);
         /// <summary>
         /// The on/off settings below are plain ints at the native boundary, not marshalled bools.
         /// This avoids any bool size conversion, and the wrapper decides which int means true.
         /// </summary>
         [System.Runtime.InteropServices.DllImport("nxcapi.dll")]
-        internal static extern NXErr NXOptSetBlockOnBusy(NXOptSafeHandle rawHandle, int blockOnBusy);
+        internal static extern NXErr NXOptSetBlockOnBusy(NXOptSafeHandle handle, int blockOnBusy);
         [System.Runtime.InteropServices.DllImport("nxcapi.dll")]
-        internal static extern NXErr NXOptGetBlockOnBusy(NXOptSafeHandle rawHandle, out int blockOnBusy);
+        internal static extern NXErr NXOptGetBlockOnBusy(NXOptSafeHandle handle, out int blockOnBusy);
         [System.Runtime.InteropServices.DllImport("nxcapi.dll")]
-        internal static extern NXErr NXOptSetMSOfficeOnly(NXOptSafeHandle rawHandle, int msOfficeOnly);
+        internal static extern NXErr NXOptSetMSOfficeOnly(NXOptSafeHandle handle, int msOfficeOnly);
         [System.Runtime.InteropServices.DllImport("nxcapi.dll")]
-        internal static extern NXErr NXOptGetMSOfficeOnly(NXOptSafeHandle rawHandle, out int msOfficeOnly);
+        internal static extern NXErr NXOptGetMSOfficeOnly(NXOptSafeHandle handle, out int msOfficeOnly);
         [System.Runtime.InteropServices.DllImport("nxcapi.dll")]
-        internal static extern NXErr NXOptSetAllowCroppingOffice(NXOptSafeHandle rawHandle, int allowOfficeCropping);
+        internal static extern NXErr NXOptSetAllowCroppingOffice(NXOptSafeHandle handle, int allowOfficeCropping);
         [System.Runtime.InteropServices.DllImport("nxcapi.dll")]
-        internal static extern NXErr NXOptGetAllowCroppingOffice(NXOptSafeHandle rawHandle, out int allowOfficeCropping);
+        internal static extern NXErr NXOptGetAllowCroppingOffice(NXOptSafeHandle handle, out int allowOfficeCropping);
         [System.Runtime.InteropServices.DllImport("nxcapi.dll")]
-        internal static extern NXErr NXOptSetAllowResizingOffice(NXOptSafeHandle rawHandle, int allowResizingOffice);
+        internal static extern NXErr NXOptSetAllowResizingOffice(NXOptSafeHandle handle, int allowResizingOffice);
         [System.Runtime.InteropServices.DllImport("nxcapi.dll")]
-        internal static extern NXErr NXOptGetAllowResizingOffice(NXOptSafeHandle rawHandle, out int allowResizingOffice);
+        internal static extern NXErr NXOptGetAllowResizingOffice(NXOptSafeHandle handle, out int allowResizingOffice);
         [System.Runtime.InteropServices.DllImport("nxcapi.dll")]
-        internal static extern NXErr NXOptSetDotsPerInchOffice(NXOptSafeHandle rawHandle, int dotsPerInchOffice);
+        internal static extern NXErr NXOptSetDotsPerInchOffice(NXOptSafeHandle handle, int dotsPerInchOffice);
         [System.Runtime.InteropServices.DllImport("nxcapi.dll")]
-        internal static extern NXErr NXOptGetDotsPerInchOffice(NXOptSafeHandle rawHandle, out int dotsPerInchOffice);
+        internal static extern NXErr NXOptGetDotsPerInchOffice(NXOptSafeHandle handle, out int dotsPerInchOffice);
         [System.Runtime.InteropServices.DllImport("nxcapi.dll")]
-        internal static extern NXErr NXOptSetAllowRemoveHiddenContentOffice(NXOptSafeHandle rawHandle, int allowRemoveHiddenContentOffice);
+        internal static extern NXErr NXOptSetAllowRemoveHiddenContentOffice(NXOptSafeHandle handle, int allowRemoveHiddenContentOffice);
         [System.Runtime.InteropServices.DllImport("nxcapi.dll")]
-        internal static extern NXErr NXOptGetAllowRemoveHiddenContentOffice(NXOptSafeHandle rawHandle, out int allowRemoveHiddenContentOffice);
+        internal static extern NXErr NXOptGetAllowRemoveHiddenContentOffice(NXOptSafeHandle handle, out int allowRemoveHiddenContentOffice);
         [System.Runtime.InteropServices.DllImport("nxcapi.dll")]
-        internal static extern NXErr NXOptSetAllowJPEGConversionOffice(NXOptSafeHandle rawHandle, int allowJPEGConversionOffice);
+        internal static extern NXErr NXOptSetAllowJPEGConversionOffice(NXOptSafeHandle handle, int allowJPEGConversionOffice);
         [System.Runtime.InteropServices.DllImport("nxcapi.dll")]
-        internal static extern NXErr NXOptGetAllowJPEGConversionOffice(NXOptSafeHandle rawHandle, out int allowJPEGConversionOffice);
+        internal static extern NXErr NXOptGetAllowJPEGConversionOffice(NXOptSafeHandle handle, out int allowJPEGConversionOffice);
         [System.Runtime.InteropServices.DllImport("nxcapi.dll")]
-        internal static extern NXErr NXOptSetJPEGQualityOffice(NXOptSafeHandle rawHandle, int jpegQualityOffice);
+        internal static extern NXErr NXOptSetJPEGQualityOffice(NXOptSafeHandle handle, int jpegQualityOffice);
         [System.Runtime.InteropServices.DllImport("nxcapi.dll")]
-        internal static extern NXErr NXOptGetJPEGQualityOffice(NXOptSafeHandle rawHandle, out int jpegQualityOffice);
+        internal static extern NXErr NXOptGetJPEGQualityOffice(NXOptSafeHandle handle, out int jpegQualityOffice);
         [System.Runtime.InteropServices.DllImport("nxcapi.dll")]
-        internal static extern NXErr NXOptSetTargetScreenHeightPowerPoint(NXOptSafeHandle rawHandle, int targetHeight);
+        internal static extern NXErr NXOptSetTargetScreenHeightPowerPoint(NXOptSafeHandle handle, int targetHeight);
         [System.Runtime.InteropServices.DllImport("nxcapi.dll")]
-        internal static extern NXErr NXOptGetTargetScreenHeightPowerPoint(NXOptSafeHandle rawHandle, out int targetHeight);
+        internal static extern NXErr NXOptGetTargetScreenHeightPowerPoint(NXOptSafeHandle handle, out int targetHeight);
         [System.Runtime.InteropServices.DllImport("nxcapi.dll")]
-        internal static extern NXErr NXOptSetTargetScreenWidthPowerPoint(NXOptSafeHandle rawHandle, int targetWidth);
+        internal static extern NXErr NXOptSetTargetScreenWidthPowerPoint(NXOptSafeHandle handle, int targetWidth);
         [System.Runtime.InteropServices.DllImport("nxcapi.dll")]
-        internal static extern NXErr NXOptGetTargetScreenWidthPowerPoint(NXOptSafeHandle rawHandle, out int targetWidth);
+        internal static extern NXErr NXOptGetTargetScreenWidthPowerPoint(NXOptSafeHandle handle, out int targetWidth);
         [System.Runtime.InteropServices.DllImport("nxcapi.dll")]
-        internal static extern NXErr NXOptSetAllowResizingJPEG(NXOptSafeHandle rawHandle, int allowResizingJPEG);
+        internal static extern NXErr NXOptSetAllowResizingJPEG(NXOptSafeHandle handle, int allowResizingJPEG);
         [System.Runtime.InteropServices.DllImport("nxcapi.dll")]
-        internal static extern NXErr NXOptGetAllowResizingJPEG(NXOptSafeHandle rawHandle, out int allowResizingJPEG);
+        internal static extern NXErr NXOptGetAllowResizingJPEG(NXOptSafeHandle handle, out int allowResizingJPEG);
         [System.Runtime.InteropServices.DllImport("nxcapi.dll")]
-        internal static extern NXErr NXOptSetMinPixelSizeJPEG(NXOptSafeHandle rawHandle, int minPixelSizeJPEG);
+        internal static extern NXErr NXOptSetMinPixelSizeJPEG(NXOptSafeHandle handle, int minPixelSizeJPEG);
         [System.Runtime.InteropServices.DllImport("nxcapi.dll")]
-        internal static extern NXErr NXOptGetMinPixelSizeJPEG(NXOptSafeHandle rawHandle, out int minPixelSizeJPEG);
+        internal static extern NXErr NXOptGetMinPixelSizeJPEG(NXOptSafeHandle handle, out int minPixelSizeJPEG);
         [System.Runtime.InteropServices.DllImport("nxcapi.dll")]
-        internal static extern NXErr NXOptSetJPEGQualityJPEG(NXOptSafeHandle rawHandle, int jpegQualityJPEG);
+        internal static extern NXErr NXOptSetJPEGQualityJPEG(NXOptSafeHandle handle, int jpegQualityJPEG);
         [System.Runtime.InteropServices.DllImport("nxcapi.dll")]
-        internal static extern NXErr NXOptGetJPEGQualityJPEG(NXOptSafeHandle rawHandle, out int jpegQualityJPEG);
+        internal static extern NXErr NXOptGetJPEGQualityJPEG(NXOptSafeHandle handle, out int jpegQualityJPEG);
         [System.Runtime.InteropServices.DllImport("nxcapi.dll")]
-        internal static extern NXErr NXOptSetAllowRemoveMetadataJPEG(NXOptSafeHandle rawHandle, int allowRemoveMetadataJPEG);
+        internal static extern NXErr NXOptSetAllowRemoveMetadataJPEG(NXOptSafeHandle handle, int allowRemoveMetadataJPEG);
         [System.Runtime.InteropServices.DllImport("nxcapi.dll")]
-        internal static extern NXErr NXOptGetAllowRemoveMetadataJPEG(NXOptSafeHandle rawHandle, out int allowRemoveMetadataJPEG);
+        internal static extern NXErr NXOptGetAllowRemoveMetadataJPEG(NXOptSafeHandle handle, out int allowRemoveMetadataJPEG);
         [System.Runtime.InteropServices.DllImport("nxcapi.dll")]
-        internal static extern NXErr NXOptSetLongestDimensionJPEG(NXOptSafeHandle rawHandle, int longestDimensionJPEG);
+        internal static extern NXErr NXOptSetLongestDimensionJPEG(NXOptSafeHandle handle, int longestDimensionJPEG);
         [System.Runtime.InteropServices.DllImport("nxcapi.dll")]
-        internal static extern NXErr NXOptGetLongestDimensionJPEG(NXOptSafeHandle rawHandle, out int NXOptGetLongestDimensionJPEG);
+        internal static extern NXErr NXOptGetLongestDimensionJPEG(NXOptSafeHandle handle, out int longestDimensionJPEG);
         [System.Runtime.InteropServices.DllImport("nxcapi.dll")]
-        internal static extern NXErr NXOptSetAllowResizingPDF(NXOptSafeHandle rawHandle, int allowResizingPDF);
+        internal static extern NXErr NXOptSetAllowResizingPDF(NXOptSafeHandle handle, int allowResizingPDF);
         [System.Runtime.InteropServices.DllImport("nxcapi.dll")]
-        internal static extern NXErr NXOptGetAllowResizingPDF(NXOptSafeHandle rawHandle, out int allowResizingPDF);
+        internal static extern NXErr NXOptGetAllowResizingPDF(NXOptSafeHandle handle, out int allowResizingPDF);
         [System.Runtime.InteropServices.DllImport("nxcapi.dll")]
-        internal static extern NXErr NXOptSetAllowJPEGConversionPDF(NXOptSafeHandle rawHandle, int allowJPEGConversionPDF);
+        internal static extern NXErr NXOptSetAllowJPEGConversionPDF(NXOptSafeHandle handle, int allowJPEGConversionPDF);
         [System.Runtime.InteropServices.DllImport("nxcapi.dll")]
-        internal static extern NXErr NXOptGetAllowJPEGConversionPDF(NXOptSafeHandle rawHandle, out int allowJPEGConversionPDF);
+        internal static extern NXErr NXOptGetAllowJPEGConversionPDF(NXOptSafeHandle handle, out int allowJPEGConversionPDF);
         [System.Runtime.InteropServices.DllImport("nxcapi.dll")]
-        internal static extern NXErr NXOptSetAllowASCIIToBinaryPDF(NXOptSafeHandle rawHandle, int allowASCIIToBinaryPDF);
+        internal static extern NXErr NXOptSetAllowASCIIToBinaryPDF(NXOptSafeHandle handle, int allowASCIIToBinaryPDF);
         [System.Runtime.InteropServices.DllImport("nxcapi.dll")]
-        internal static extern NXErr NXOptGetAllowASCIIToBinaryPDF(NXOptSafeHandle rawHandle, out int allowASCIIToBinaryPDF);
+        internal static extern NXErr NXOptGetAllowASCIIToBinaryPDF(NXOptSafeHandle handle, out int allowASCIIToBinaryPDF);
         [System.Runtime.InteropServices.DllImport("nxcapi.dll")]
-        internal static extern NXErr NXOptSetAllowRemoveHiddenContentPDF(NXOptSafeHandle rawHandle, int allowRemoveHiddenContentPDF);
+        internal static extern NXErr NXOptSetAllowRemoveHiddenContentPDF(NXOptSafeHandle handle, int allowRemoveHiddenContentPDF);
         [System.Runtime.InteropServices.DllImport("nxcapi.dll")]
-        internal static extern NXErr NXOptGetAllowRemoveHiddenContentPDF(NXOptSafeHandle rawHandle, out int allowRemoveHiddenContentPDF);
+        internal static extern NXErr NXOptGetAllowRemoveHiddenContentPDF(NXOptSafeHandle handle, out int allowRemoveHiddenContentPDF);
         [System.Runtime.InteropServices.DllImport("nxcapi.dll")]
-        internal static extern NXErr NXOptSetDotsPerInchPDF(NXOptSafeHandle rawHandle, int dotsPerInchPDF);
+        internal static extern NXErr NXOptSetDotsPerInchPDF(NXOptSafeHandle handle, int dotsPerInchPDF);
         [System.Runtime.InteropServices.DllImport("nxcapi.dll")]
-        internal static extern NXErr NXOptGetDotsPerInchPDF(NXOptSafeHandle rawHandle, out int dotsPerInchPDF);
+        internal static extern NXErr NXOptGetDotsPerInchPDF(NXOptSafeHandle handle, out int dotsPerInchPDF);
         [System.Runtime.InteropServices.DllImport("nxcapi.dll")]
-        internal static extern NXErr NXOptSetJPEGQualityPDF(NXOptSafeHandle rawHandle, int jpegQualityPDF);
+        internal static extern NXErr NXOptSetJPEGQualityPDF(NXOptSafeHandle handle, int jpegQualityPDF);
         [System.Runtime.InteropServices.DllImport("nxcapi.dll")]
-        internal static extern NXErr NXOptGetJPEGQualityPDF(NXOptSafeHandle rawHandle, out int jpegQualityPDF);
+        internal static extern NXErr NXOptGetJPEGQualityPDF(NXOptSafeHandle handle, out int jpegQualityPDF);
         /// <summary>
         /// Here LPWStr is set per parameter because this import has no CharSet. The two
         /// StringBuilder getters below set CharSet.Unicode instead, so all filter strings cross the
         /// boundary as UTF-16.
         /// </summary>
         [System.Runtime.InteropServices.DllImport("nxcapi.dll")]
-        internal static extern NXErr NXOptSetArchiveEntryExtensionFilter(NXOptSafeHandle rawHandle, [System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.LPWStr)] string extensionString);
+        internal static extern NXErr NXOptSetArchiveEntryExtensionFilter(NXOptSafeHandle handle, [System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.LPWStr)] string extensionString);
         /// <summary>
         /// The caller passes a StringBuilder with enough capacity and its size in bufferSize. The
         /// size is passed by ref so the native side can write a value back. A builder smaller than
         /// bufferSize claims would let the native side write past the managed buffer.
         /// </summary>
         [System.Runtime.InteropServices.DllImport("nxcapi.dll", CharSet = System.Runtime.InteropServices.CharSet.Unicode)]
-        internal static extern NXErr NXOptGetArchiveEntryExtensionFilter(NXOptSafeHandle rawHandle, System.Text.StringBuilder buffer, ref int bufferSize);
+        internal static extern NXErr NXOptGetArchiveEntryExtensionFilter(NXOptSafeHandle handle, System.Text.StringBuilder buffer, ref int bufferSize);
         [System.Runtime.InteropServices.DllImport("nxcapi.dll", CharSet = System.Runtime.InteropServices.CharSet.Unicode)]
-        internal static extern NXErr NXOptGetSupportedExtensions(NXOptSafeHandle rawHandle, System.Text.StringBuilder buffer, ref int bufferSize);
+        internal static extern NXErr NXOptGetSupportedExtensions(NXOptSafeHandle handle, System.Text.StringBuilder buffer, ref int bufferSize);
         /// <summary>
         /// The LastFile getters report on the most recent optimization run on this same handle.
         /// Read them after an optimize call returns and before the handle starts another one.
         /// </summary>
         [System.Runtime.InteropServices.DllImport("nxcapi.dll")]
-        internal static extern NXErr NXOptGetLastFileHadHiddenContent(NXOptSafeHandle rawHandle, out int lastFilehadHiddenContent);
+        internal static extern NXErr NXOptGetLastFileHadHiddenContent(NXOptSafeHandle handle, out int lastFileHadHiddenContent);
         [System.Runtime.InteropServices.DllImport("nxcapi.dll")]
-        internal static extern NXErr NXOptGetLastFileHiddenContentRemoved(NXOptSafeHandle rawHandle, out int lastFileHiddenContentRemoved);
+        internal static extern NXErr NXOptGetLastFileHiddenContentRemoved(NXOptSafeHandle handle, out int lastFileHiddenContentRemoved);
         [System.Runtime.InteropServices.DllImport("nxcapi.dll")]
-        internal static extern NXErr NXOptGetLastFileType(NXOptSafeHandle rawHandle, out NXFileType fileType);
+        internal static extern NXErr NXOptGetLastFileType(NXOptSafeHandle handle, out NXFileType fileType);
     }
 
     /// <summary>
