@@ -21,7 +21,7 @@ namespace BellaLix
         private ConversationId _cachedConversationId;
         private DateTime _cachedDateTimeCreated;
         private DateTime _cachedDateTimeReceived;
-        private DateTime _cachedDateDateTimeSent;
+        private DateTime _cachedDateTimeSent;
         private Int32 _cachedItemSize;
 
         public EmailStateCache(Item emailItem)
@@ -32,7 +32,7 @@ namespace BellaLix
             _cachedConversationId = emailItem.ConversationId;
             _cachedDateTimeCreated = emailItem.DateTimeCreated;
             _cachedDateTimeReceived = emailItem.DateTimeReceived;
-            _cachedDateDateTimeSent = emailItem.DateTimeSent;
+            _cachedDateTimeSent = emailItem.DateTimeSent;
             _cachedItemSize = emailItem.Size;
         }
 
@@ -96,7 +96,7 @@ namespace BellaLix
                     NXLogger.LogInfo("DateTimeReceived differs.");
                     bUnchanged = false;
                 }
-                else if (!_cachedDateDateTimeSent.Equals(emailItem.DateTimeSent))
+                else if (!_cachedDateTimeSent.Equals(emailItem.DateTimeSent))
                 {
                     NXLogger.LogInfo("DateTimeSent differs.");
                     bUnchanged = false;

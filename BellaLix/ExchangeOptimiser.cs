@@ -13,7 +13,6 @@ using NXExchangeShared.Scanner;
 using Microsoft.Exchange.WebServices.Data;
 using System.IO;
 using System.Reflection;
-using BellaLix;
 
 namespace BellaLix
 {
@@ -184,7 +183,7 @@ namespace BellaLix
             //Optimizer objects.
             using (new OptimizerLibrary(3, 0))
             {
-                using (Optimizer p = new Valmeria.NXPowerLite.Optimizer())
+                using (Optimizer optimizer = new Optimizer())
                 {
                     DateTime itemDateTime = ExchangeOptimiserHelper.GetItemDateTime(boundItem);
                     // Hidden-content options are enabled only when the item is old enough and the
@@ -192,46 +191,46 @@ namespace BellaLix
                     // setting below.
                     bool removeHiddenContent = ExchangeOptimiserHelper.HiddenContentStatus.ItemIsOldEnoughForRemovalOfHiddenContent == ExchangeOptimiserHelper.ApplyHiddenContentOptions(itemDateTime, settings, startTime);
 
-                    p.AllowCroppingOffice = removeHiddenContent && settings.HidContMSODiscardCropped;
-                    p.AllowResizingOffice = settings.ImgOptMSOResize;
-                    p.AllowRemoveHiddenContentOffice = removeHiddenContent && settings.HidContMSOFlattenEmbedded;
+                    optimizer.AllowCroppingOffice = removeHiddenContent && settings.HidContMSODiscardCropped;
+                    optimizer.AllowResizingOffice = settings.ImgOptMSOResize;
+                    optimizer.AllowRemoveHiddenContentOffice = removeHiddenContent && settings.HidContMSOFlattenEmbedded;
 
-                    p.AllowJPEGConversionOffice = true;
-                    p.JPEGQualityOffice = settings.ImgOptMSOJPEGQuality;
+                    optimizer.AllowJPEGConversionOffice = true;
+                    optimizer.JPEGQualityOffice = settings.ImgOptMSOJPEGQuality;
 
-                    p.TargetScreenHeightPowerPoint = ImageDimensions.GetImageHeightFromIndex(settings.ImgOptMSOSize);
-                    p.TargetScreenWidthPowerPoint = ImageDimensions.GetImageWidthFromIndex(settings.ImgOptMSOSize);
+                    optimizer.TargetScreenHeightPowerPoint = ImageDimensions.GetImageHeightFromIndex(settings.ImgOptMSOSize);
+                    optimizer.TargetScreenWidthPowerPoint = ImageDimensions.GetImageWidthFromIndex(settings.ImgOptMSOSize);
                     // DPI is the larger screen dimension divided by 8. For example, 1024 x 768
                     // gives 1024 / 8 = 128 dpi. This is integer division, so the result is
                     // truncated.
-                    p.DotsPerInchOffice = Math.Max(p.TargetScreenWidthPowerPoint, p.TargetScreenHeightPowerPoint) / 8;
+                    optimizer.DotsPerInchOffice = Math.Max(optimizer.TargetScreenWidthPowerPoint, optimizer.TargetScreenHeightPowerPoint) / 8;
 
-                    p.JPEGQualityJPEG = settings.ImgOptJPEGJPEGQuality;
-                    p.MinPixelSizeJPEG = settings.JPEGMinPixelSize;
-                    p.AllowResizingJPEG = false;
-                    p.AllowRemoveMetadataJPEG = removeHiddenContent && settings.HidContJPEGRemoveEXIF;
+                    optimizer.JPEGQualityJPEG = settings.ImgOptJPEGJPEGQuality;
+                    optimizer.MinPixelSizeJPEG = settings.JPEGMinPixelSize;
+                    optimizer.AllowResizingJPEG = false;
+                    optimizer.AllowRemoveMetadataJPEG = removeHiddenContent && settings.HidContJPEGRemoveEXIF;
 
-                    p.AllowResizingPDF = settings.ImgOptPDFResize;
-                    p.AllowJPEGConversionPDF = true;
-                    p.AllowRemoveHiddenContentPDF = removeHiddenContent && settings.HidContPDFDeletePrivateData;
+                    optimizer.AllowResizingPDF = settings.ImgOptPDFResize;
+                    optimizer.AllowJPEGConversionPDF = true;
+                    optimizer.AllowRemoveHiddenContentPDF = removeHiddenContent && settings.HidContPDFDeletePrivateData;
                     // Same rule as for Office files, using the PDF size index: larger of width and
                     // height, divided by 8.
-                    p.DotsPerInchPDF = Math.Max(ImageDimensions.GetImageWidthFromIndex(settings.ImgOptPDFSize), ImageDimensions.GetImageHeightFromIndex(settings.ImgOptPDFSize)) / 8;
-                    p.JPEGQualityPDF = settings.ImgOptPDFJPEGQuality;
-                    p.MSOfficeOnly = false;
-                    p.AllowASCIIToBinaryPDF = false;
+                    optimizer.DotsPerInchPDF = Math.Max(ImageDimensions.GetImageWidthFromIndex(settings.ImgOptPDFSize), ImageDimensions.GetImageHeightFromIndex(settings.ImgOptPDFSize)) / 8;
+                    optimizer.JPEGQualityPDF = settings.ImgOptPDFJPEGQuality;
+                    optimizer.MSOfficeOnly = false;
+                    optimizer.AllowASCIIToBinaryPDF = false;
                     // Empty unless ZIP contents are included. With IncludeFilesInZip set, only the
                     // selected extensions are optimised inside archives.
-                    p.ArchiveEntryExtensionFilter = string.Empty;
+                    optimizer.ArchiveEntryExtensionFilter = string.Empty;
 
                     // The extensions to include in archives (ZIP)
                     if (filetypes.IncludeFilesInZip)
                     {
                         string filter = ExtensionTypeHelper.ExtensionsToFilterString(filetypes.SelectedFileExtensions);
-                        p.ArchiveEntryExtensionFilter = filter;
+                        optimizer.ArchiveEntryExtensionFilter = filter;
                     }
 
-                    status = p.OptimizeEx(tempInFilename, tempOutFilename, ProgressCallback, CancelCallback);
+                    status = optimizer.OptimizeEx(tempInFilename, tempOutFilename, ProgressCallback, CancelCallback);
 
                     // success
                     if (NXStatus.NX_SUCCESS == status)
@@ -577,7 +576,7 @@ namespace BellaLix
                     scanStopPause.HandleStoppedOrPaused();
                     UpdateCounters(optSuccessList, optFailureList, optUnsupportedList, optNotSelectedDataList, candidateData, counters);
                 }
-                catch (NXUnknownStateException ex1)
+                catch (NXUnknownStateException ex)
                 {
                     NXLogger.LogInfo("Handling Exchange exception and assessing state.");
 
@@ -602,9 +601,9 @@ namespace BellaLix
                             isUnchanged = emailStateCache.IsUnchanged(newItem);
                         }
                     }
-                    catch (Exception ex2)
+                    catch (Exception loadEx)
                     {
-                        NXLogger.LogException(ex2, false, string.Empty, string.Empty);
+                        NXLogger.LogException(loadEx, false, string.Empty, string.Empty);
                         isUnchanged = false;
                     }
 
@@ -619,7 +618,7 @@ namespace BellaLix
                     {
                         //We could have had a part damage the item so we need to stop.
                         NXLogger.LogInfo("Message has changed so we are going to stop processing.");
-                        throw new NXPowerLiteFatalException(ex1.OrigException.Message, NXPowerLiteFatalException.FatalExceptionType.ExchangeChangedState);
+                        throw new NXPowerLiteFatalException(ex.OrigException.Message, NXPowerLiteFatalException.FatalExceptionType.ExchangeChangedState);
                     }
                 }
                 catch (NXPowerLiteFatalException)
@@ -713,8 +712,7 @@ namespace BellaLix
 
         private ItemExtProperty.VersionData GetVersionData()
         {
-            ItemExtProperty.VersionData version;
-            version = new ItemExtProperty.VersionData();
+            ItemExtProperty.VersionData version = new ItemExtProperty.VersionData();
             version.Major = -1;
             version.Minor = -1;
             version.Tiny = -1;

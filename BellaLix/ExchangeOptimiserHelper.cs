@@ -15,11 +15,10 @@ namespace BellaLix
 
         public static bool IsItemOldEnough(DateTime itemDt, int fileTypesOptOlderThan, DateTime startTime)
         {
-            DateTime dt = itemDt;
             // For example, a 2024-01-01 item with 30 days gives 2024-01-31, and it qualifies only
             // if startTime is later than that. Equal does not count.
-            DateTime dt2 = dt.AddDays(fileTypesOptOlderThan);
-            if (dt2 < startTime)
+            DateTime oldEnoughAfter = itemDt.AddDays(fileTypesOptOlderThan);
+            if (oldEnoughAfter < startTime)
             {
                 return true;
             }
@@ -75,8 +74,7 @@ namespace BellaLix
         public static DateTime? ConvertToDateTime(string dtString)
         {
             //Format: year:month:day:hours:minutes:seconds
-            string[] dtArray;
-            dtArray = dtString.Split(':');
+            string[] dtArray = dtString.Split(':');
             // Wrong field count returns null rather than throwing. The string must have exactly
             // six colon-separated fields, so "2023:5:1" or a trailing colon is rejected.
             if (6 != dtArray.Length)

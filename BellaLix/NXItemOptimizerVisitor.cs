@@ -59,7 +59,7 @@ namespace BellaLix
 
                 if (bSupportedItemType == false)
                 {
-                    counters.UpdateItemCounter(ItemCounterType.Type.OtherSkipped, itemSize, (Int64)noAttachments, attachmentSize);
+                    counters.UpdateItemCounter(ItemCounterType.Type.OtherSkipped, itemSize, noAttachments, attachmentSize);
                     return;
                 }
 
@@ -67,7 +67,7 @@ namespace BellaLix
                 // make this cast null.
                 if ((nxItem.ExchangeItem as EmailMessage).IsRead == false)
                 {
-                    counters.UpdateItemCounter(ItemCounterType.Type.EmailSkipped, itemSize, (Int64)noAttachments, attachmentSize);
+                    counters.UpdateItemCounter(ItemCounterType.Type.EmailSkipped, itemSize, noAttachments, attachmentSize);
                     return;
                 }
              }
