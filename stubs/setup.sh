@@ -12,7 +12,7 @@ mkdir -p "$1"
 run=$(cd "$1" && pwd)
 port=${LDAP_PORT:-3890}
 common=/usr/share
-bin=$repo/003_BellaLixService/bin/Debug
+bin=$repo/BellaLixService/bin/Debug
 user=svc@example.local
 password=Sample-Pass1
 
