@@ -48,9 +48,7 @@ namespace BellaLixService
         /// </summary>
         public void DoWork()
         {
-            // bCriticalExceptionWasThrown is declared but never assigned here; only the Post
-            // variable is passed to Finished.
-            bool bCriticalExceptionWasThrownPost, bCriticalExceptionWasThrown;
+            bool bCriticalExceptionWasThrown;
 
             // Reset pause request flag.
             lock (_objPauseLock)
@@ -59,10 +57,8 @@ namespace BellaLixService
                 _bPauseRequestedBeforeScannerCreated = false;
             }
 
-            string strNXPowerLiteExchangeVersion;
-            strNXPowerLiteExchangeVersion = AssemblyProperties.GetVersion();
-            string strReportLocation;
-            strReportLocation = NXExchangeShared.SQLiteDB.ReportLocator.ReportLocation;
+            string strNXPowerLiteExchangeVersion = AssemblyProperties.GetVersion();
+            string strReportLocation = NXExchangeShared.SQLiteDB.ReportLocator.ReportLocation;
 
             try
             {
@@ -145,14 +141,12 @@ namespace BellaLixService
                 visitor.SetSettings(settings, fileTypes);
 
                 // Extended property - wanted for scanning.
-                Microsoft.Exchange.WebServices.Data.ExtendedPropertyDefinition[] extendedPropertyDefinition;
-                extendedPropertyDefinition = new Microsoft.Exchange.WebServices.Data.ExtendedPropertyDefinition[1] {
+                Microsoft.Exchange.WebServices.Data.ExtendedPropertyDefinition[] extendedPropertyDefinition = new Microsoft.Exchange.WebServices.Data.ExtendedPropertyDefinition[1] {
 				BellaLix.ItemExtendedPropertyUtilities.NXOptExtendedPropertyDefinition
 			};
 
 
-                NXExchangeShared.ElapsedTime.ElapsedTimeManager elapsedTimeManager;
-                elapsedTimeManager = new NXExchangeShared.ElapsedTime.ElapsedTimeManager(new NXExchangeShared.ElapsedTime.ElapsedTimePersistDB(), new NXExchangeShared.ElapsedTime.UTCNowProvider());
+                NXExchangeShared.ElapsedTime.ElapsedTimeManager elapsedTimeManager = new NXExchangeShared.ElapsedTime.ElapsedTimeManager(new NXExchangeShared.ElapsedTime.ElapsedTimePersistDB(), new NXExchangeShared.ElapsedTime.UTCNowProvider());
 
                 // Creating the scanner and applying a pause that arrived early happen under the
                 // same lock as RequestPause, so a pause request is never lost between the two.
@@ -162,7 +156,7 @@ namespace BellaLixService
                     _scanner = new NXExchangeScannerFramework.ScanExchange(new SvcStateChangeHandlerStub(), // Create stub object.
                             credentialsProvider.Credentials, // Credential model (mutable)
                             credentialsProvider.ReportedCredentials, // Credential model (non-mutable)
-                            accountList, // Accounist list
+                            accountList, // Account list
                             accountListInitialiser, // Account list initialiser
                             visitor, // Item visitor
                             new NXExchangeShared.Scanner.ItemIdListDB(), // Item list
@@ -186,10 +180,10 @@ namespace BellaLixService
                 // Start Scanner - will be long process.
                 _scanner.DoWork();
 
-                bCriticalExceptionWasThrownPost = false;
+                bCriticalExceptionWasThrown = false;
                 // Finished is given a null exception on a normal run; the catch block below passes
                 // the exception instead.
-                this._scanner.Finished(strReportLocation, strNXPowerLiteExchangeVersion, null, out bCriticalExceptionWasThrownPost);
+                this._scanner.Finished(strReportLocation, strNXPowerLiteExchangeVersion, null, out bCriticalExceptionWasThrown);
 
                 // A paused scanner returns here because OnStop asked for it; in that case OnStop
                 // is already stopping the service, so Stop is not called again.
@@ -207,12 +201,12 @@ namespace BellaLixService
             {
                 NXLogger.LogException(ex, false, string.Empty, string.Empty);
 
-                bCriticalExceptionWasThrownPost = false;
+                bCriticalExceptionWasThrown = false;
                 // If the failure happened before the scanner existed there is no scan to finish,
                 // so only the service is stopped.
                 if (null != this._scanner)
                 {
-                    this._scanner.Finished(strReportLocation, strNXPowerLiteExchangeVersion, ex, out bCriticalExceptionWasThrownPost);
+                    this._scanner.Finished(strReportLocation, strNXPowerLiteExchangeVersion, ex, out bCriticalExceptionWasThrown);
                 }
 
                 // The non-throwing variant is used because throwing again from inside the catch
