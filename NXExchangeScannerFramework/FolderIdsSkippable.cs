@@ -65,14 +65,14 @@ namespace NXExchangeScannerFramework
 		/// <summary>
 		/// Asks the service for each well-known folder's id. One call is made per name.
 		/// </summary>
-		private List<FolderId> CreateFolderIdsToSkip(INXExchangeService service, WellKnownFolderName[] wellKnowNames) 
+		private List<FolderId> CreateFolderIdsToSkip(INXExchangeService service, WellKnownFolderName[] wellKnownNames) 
 		{
 			List<FolderId> folderIdsToSkip = new List<FolderId>();
 			FolderId folderId;
 
-			foreach(WellKnownFolderName wellKnowName in wellKnowNames )
+			foreach(WellKnownFolderName wellKnownName in wellKnownNames )
 			{
-				folderId = service.GetIdOfWellKnownFolderName(wellKnowName);
+				folderId = service.GetIdOfWellKnownFolderName(wellKnownName);
 				folderIdsToSkip.Add(folderId);
 			}
 

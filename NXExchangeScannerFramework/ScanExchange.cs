@@ -203,7 +203,7 @@ namespace NXExchangeScannerFramework
                             this.PauseOrThrowOnStoppedOrPaused();
                             iNXExchangeService.SetProperties(this._iReportedCredentials.EwsUrl, this._iCredentialsModel.ExchangeCredentials);
                         }
-                        catch (NXUserActionExceptionBase e1)
+                        catch (NXUserActionExceptionBase)
                         {
                             // A stop or pause during this wait rethrows the original attention
                             // exception, not the user action exception. The outer handler then
@@ -534,7 +534,7 @@ namespace NXExchangeScannerFramework
                 this._scanStateCounters.TotalReduction(out totalReduction);
                 // The per-mailbox state is read before ResetStatusForAccounts clears it. Running
                 // it afterwards would make every flag describe the reset list instead.
-                GetStateOfProccessMailboxes(this._iUserAccountsList, out processed, out noMailboxImpersonated);
+                GetStateOfProcessedMailboxes(this._iUserAccountsList, out processed, out noMailboxImpersonated);
 
                 this._iUserAccountsList.ResetStatusForAccounts(); // Now that report has been created in either case, clear account list.                
                 this._itemIdList.Reset();
@@ -586,7 +586,7 @@ namespace NXExchangeScannerFramework
         /// all-null list gives true for both. For statuses [Success, ImpersonationFailed], both
         /// flags come out false.
         /// </summary>
-        private void GetStateOfProccessMailboxes(IUserAccountList iUserAccountsList, out bool noMailboxesProcessed, out bool noMailboxesImpersonated)
+        private void GetStateOfProcessedMailboxes(IUserAccountList iUserAccountsList, out bool noMailboxesProcessed, out bool noMailboxesImpersonated)
         {
             bool allMailboxesNotProcessed = true;
             bool allMailboxesNotImpersonated = true;

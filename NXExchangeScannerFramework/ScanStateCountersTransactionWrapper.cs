@@ -202,10 +202,10 @@ namespace NXExchangeScannerFramework
 			_inner.OptUnsupportedUpdate(ext, fileSize);
 		}
 
-		public void OptSuccessUpdate(SupportedFileType.Type fileType, string ext, UInt64 fileSize, UInt64 OptFileSize)
+		public void OptSuccessUpdate(SupportedFileType.Type fileType, string ext, UInt64 fileSize, UInt64 optFileSize)
 		{
 			EnsureTransaction();
-			_inner.OptSuccessUpdate(fileType, ext, fileSize, OptFileSize);
+			_inner.OptSuccessUpdate(fileType, ext, fileSize, optFileSize);
 		}
 
 		public void OptFailureUpdate(SupportedFileType.Type fileType, string ext, UInt64 fileSize, ErrorCodes.ErrorCode errorCode)
