@@ -47,7 +47,7 @@ namespace NXExchangeShared.Credentials
         string CurrentUIUserName();
     
         IServiceConfig GetServiceConfig();
-        bool ValidateServiceLogOn(string seviceUserLogOn, string serviceLogOnPassword);
+        bool ValidateServiceLogOn(string serviceUserLogOn, string serviceLogOnPassword);
 
         /// <summary>
         /// Maps an exception from directory access to a category the UI can act on.

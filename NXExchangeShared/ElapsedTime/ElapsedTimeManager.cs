@@ -79,8 +79,7 @@ namespace NXExchangeShared.ElapsedTime
             NXLogger.LogTrace("ElapsedTimeManager.TicksToSeconds");
             // .NET ticks are 100 ns each, so there are 10,000,000 ticks per second. Integer
             // division cuts off the remainder, so 19,999,999 ticks gives 1 second.
-            const long TICKSPERSECS = 10000000; // 10 million
-            return ticks / TICKSPERSECS;
+            return ticks / System.TimeSpan.TicksPerSecond;
         }
     }
 }

@@ -93,7 +93,7 @@ namespace NXExchangeShared.ExchangeService
           SharedCS.NXLogger.LogError("Impersonation error for account " + strAccountName + ":  " + sre.GetType().FullName + ", " + sre.Message);
           exchangeConnErrType = ExchangeConnectionErrorType.ErrorNoImpersonationRights;
         }
-        else if ((int)ServiceError.ErrorNonExistentMailbox == (int)sre.ErrorCode)
+        else if (ServiceError.ErrorNonExistentMailbox == sre.ErrorCode)
         {
           SharedCS.NXLogger.LogError("No Exchange mailbox exists for account " + strAccountName + ":  " + sre.GetType().FullName + ", " + sre.Message);
           exchangeConnErrType = ExchangeConnectionErrorType.ErrorNoMailboxInExchange;
@@ -841,9 +841,9 @@ namespace NXExchangeShared.ExchangeService
         }
         catch (Microsoft.Exchange.WebServices.Data.ServiceResponseException sre)
         {
-          var serviceItem2 = new ServiceItem(item);
+          var serviceItemCheck = new ServiceItem(item);
           SharedCS.NXLogger.LogException(sre, false, $"ServiceResponseException when creating item attachments. Attempt count: {iTry + 1}",
-                                         ItemErrorInfo(serviceItem2) + " " + context.ToString());
+                                         ItemErrorInfo(serviceItemCheck) + " " + context.ToString());
           if (finalAttempt)
           {
             // A response error on both attempts yields null rather than a fatal error.
@@ -1017,9 +1017,9 @@ namespace NXExchangeShared.ExchangeService
         }
         catch (Microsoft.Exchange.WebServices.Data.ServiceResponseException sre)
         {
-          var serviceItem2 = new ServiceItem(item);
+          var serviceItemCheck = new ServiceItem(item);
           SharedCS.NXLogger.LogException(sre, false, $"ServiceResponseException when deleting item attachments. Attempt count: {iTry + 1}",
-                                                       ItemErrorInfo(serviceItem2) + " " + context.ToString());
+                                                       ItemErrorInfo(serviceItemCheck) + " " + context.ToString());
           if (finalAttempt)
           {
             return null;

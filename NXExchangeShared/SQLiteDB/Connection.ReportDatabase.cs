@@ -49,7 +49,7 @@ namespace NXExchangeShared.SQLiteDB
                 NXLogger.LogException(e);
                 throw;
             }
-            catch (DBUpdaterIsUpdatedException e)
+            catch (DBUpdaterIsUpdatedException)
             {
                 // If the db is up-to-date, do nothing.
                 NXLogger.LogInfo("Updater is up to date.");
@@ -58,8 +58,7 @@ namespace NXExchangeShared.SQLiteDB
             catch (DBUpdaterVersionMismatchException e)
             {
                 // ALERT: the database on disk is newer then this application. This is what downgrades look like by the way.
-                string version = e.Version.ToString();
-                NXLogger.LogException(e, false, "LATEST REPORT DATABASE VERSION", version.ToString());
+                NXLogger.LogException(e, false, "LATEST REPORT DATABASE VERSION", e.Version.ToString());
                 throw;
             }
             catch (DBUpdaterVersionMajorMismatchException e)
@@ -116,9 +115,7 @@ namespace NXExchangeShared.SQLiteDB
                 {
                     itemCounterTypesCommand.CommandText = ReportDBItemCounterTypesQuantitySQL;
                     // COUNT always returns one row, so this yields 0 for an empty table.
-                    object obj = itemCounterTypesCommand.ExecuteScalar();
-                    int iICQuantity = Convert.ToInt32(obj);
-                    return iICQuantity;
+                    return Convert.ToInt32(itemCounterTypesCommand.ExecuteScalar());
                 }
             }
         }

@@ -231,9 +231,7 @@ namespace NXExchangeShared.SQLiteDB
         {
             // The transaction belongs to the shared connection, so commands from any caller using
             // that connection run inside it until it is committed or rolled back.
-            SQLiteConnection conn = GetConnection();
-            SQLiteTransaction transaction = conn.BeginTransaction();
-            return transaction;
+            return GetConnection().BeginTransaction();
         }
 
         /// <summary>

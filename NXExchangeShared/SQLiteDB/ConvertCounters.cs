@@ -82,66 +82,66 @@ namespace NXExchangeShared.SQLiteDB
             List<Totals> totals = new List<Totals>();
             // These keys must be present; a missing "PDF", "PowerPoint", "Word", "Excel", "JPEG",
             // "TIFF" or "ZIP" entry makes the indexer throw KeyNotFoundException.
-            IDictionary<string, SharedCS.Counters.ITypeCounter> optimizableTypes = iCounters.NotSelectedTypes;
+            IDictionary<string, SharedCS.Counters.ITypeCounter> notSelectedTypes = iCounters.NotSelectedTypes;
 
             Totals pdf = new Totals();
             pdf.Report = report;
             pdf.FileTypeID = "pdf";
             // Before size adds the selected and not-selected files of this type, e.g. 300 selected
             // plus 200 not selected gives 500.
-            pdf.BeforSize = (long)(iCounters.PDFCount.TotalFileSize + optimizableTypes["PDF"].TotalFileSize);
+            pdf.BeforSize = (long)(iCounters.PDFCount.TotalFileSize + notSelectedTypes["PDF"].TotalFileSize);
             // Only the selected counter's Reclaimed is taken off, e.g. 500 - 120 reclaimed = 380.
-            pdf.AfterSize = (long)(iCounters.PDFCount.TotalFileSize + optimizableTypes["PDF"].TotalFileSize - iCounters.PDFCount.Reclaimed);
+            pdf.AfterSize = (long)(iCounters.PDFCount.TotalFileSize + notSelectedTypes["PDF"].TotalFileSize - iCounters.PDFCount.Reclaimed);
             // The count also covers both selected and not-selected files of this type.
-            pdf.Count = iCounters.PDFCount.TotalFileCount + optimizableTypes["PDF"].TotalFileCount;
+            pdf.Count = iCounters.PDFCount.TotalFileCount + notSelectedTypes["PDF"].TotalFileCount;
             totals.Add(pdf);
 
             Totals pp = new Totals();
             pp.Report = report;
             pp.FileTypeID = "powerpoint";
-            pp.BeforSize = (long)(iCounters.PowerPointCount.TotalFileSize + optimizableTypes["PowerPoint"].TotalFileSize);
-            pp.AfterSize = (long)(iCounters.PowerPointCount.TotalFileSize + optimizableTypes["PowerPoint"].TotalFileSize - iCounters.PowerPointCount.Reclaimed);
-            pp.Count = iCounters.PowerPointCount.TotalFileCount + optimizableTypes["PowerPoint"].TotalFileCount;
+            pp.BeforSize = (long)(iCounters.PowerPointCount.TotalFileSize + notSelectedTypes["PowerPoint"].TotalFileSize);
+            pp.AfterSize = (long)(iCounters.PowerPointCount.TotalFileSize + notSelectedTypes["PowerPoint"].TotalFileSize - iCounters.PowerPointCount.Reclaimed);
+            pp.Count = iCounters.PowerPointCount.TotalFileCount + notSelectedTypes["PowerPoint"].TotalFileCount;
             totals.Add(pp);
 
             Totals word = new Totals();
             word.Report = report;
             word.FileTypeID = "word";
-            word.BeforSize = (long)(iCounters.WordCount.TotalFileSize + optimizableTypes["Word"].TotalFileSize);
-            word.AfterSize = (long)(iCounters.WordCount.TotalFileSize + optimizableTypes["Word"].TotalFileSize - iCounters.WordCount.Reclaimed);
-            word.Count = iCounters.WordCount.TotalFileCount + optimizableTypes["Word"].TotalFileCount;
+            word.BeforSize = (long)(iCounters.WordCount.TotalFileSize + notSelectedTypes["Word"].TotalFileSize);
+            word.AfterSize = (long)(iCounters.WordCount.TotalFileSize + notSelectedTypes["Word"].TotalFileSize - iCounters.WordCount.Reclaimed);
+            word.Count = iCounters.WordCount.TotalFileCount + notSelectedTypes["Word"].TotalFileCount;
             totals.Add(word);
 
             Totals excel = new Totals();
             excel.Report = report;
             excel.FileTypeID = "excel";
-            excel.BeforSize = (long)(iCounters.ExcelCount.TotalFileSize + optimizableTypes["Excel"].TotalFileSize);
-            excel.AfterSize = (long)(iCounters.ExcelCount.TotalFileSize + optimizableTypes["Excel"].TotalFileSize - iCounters.ExcelCount.Reclaimed);
-            excel.Count = iCounters.ExcelCount.TotalFileCount + optimizableTypes["Excel"].TotalFileCount;
+            excel.BeforSize = (long)(iCounters.ExcelCount.TotalFileSize + notSelectedTypes["Excel"].TotalFileSize);
+            excel.AfterSize = (long)(iCounters.ExcelCount.TotalFileSize + notSelectedTypes["Excel"].TotalFileSize - iCounters.ExcelCount.Reclaimed);
+            excel.Count = iCounters.ExcelCount.TotalFileCount + notSelectedTypes["Excel"].TotalFileCount;
             totals.Add(excel);
 
             Totals jpeg = new Totals();
             jpeg.Report = report;
             jpeg.FileTypeID = "jpeg";
-            jpeg.BeforSize = (long)(iCounters.JPEGCount.TotalFileSize + optimizableTypes["JPEG"].TotalFileSize);
-            jpeg.AfterSize = (long)(iCounters.JPEGCount.TotalFileSize + optimizableTypes["JPEG"].TotalFileSize - iCounters.JPEGCount.Reclaimed);
-            jpeg.Count = iCounters.JPEGCount.TotalFileCount + optimizableTypes["JPEG"].TotalFileCount;
+            jpeg.BeforSize = (long)(iCounters.JPEGCount.TotalFileSize + notSelectedTypes["JPEG"].TotalFileSize);
+            jpeg.AfterSize = (long)(iCounters.JPEGCount.TotalFileSize + notSelectedTypes["JPEG"].TotalFileSize - iCounters.JPEGCount.Reclaimed);
+            jpeg.Count = iCounters.JPEGCount.TotalFileCount + notSelectedTypes["JPEG"].TotalFileCount;
             totals.Add(jpeg);
 
             Totals tiff = new Totals();
             tiff.Report = report;
             tiff.FileTypeID = "tiff";
-            tiff.BeforSize = (long)(iCounters.TIFFCount.TotalFileSize + optimizableTypes["TIFF"].TotalFileSize);
-            tiff.AfterSize = (long)(iCounters.TIFFCount.TotalFileSize + optimizableTypes["TIFF"].TotalFileSize - iCounters.TIFFCount.Reclaimed);
-            tiff.Count = iCounters.TIFFCount.TotalFileCount + optimizableTypes["TIFF"].TotalFileCount;
+            tiff.BeforSize = (long)(iCounters.TIFFCount.TotalFileSize + notSelectedTypes["TIFF"].TotalFileSize);
+            tiff.AfterSize = (long)(iCounters.TIFFCount.TotalFileSize + notSelectedTypes["TIFF"].TotalFileSize - iCounters.TIFFCount.Reclaimed);
+            tiff.Count = iCounters.TIFFCount.TotalFileCount + notSelectedTypes["TIFF"].TotalFileCount;
             totals.Add(tiff);
 
             Totals zip = new Totals();
             zip.Report = report;
             zip.FileTypeID = "zip";
-            zip.BeforSize = (long)(iCounters.ZipCount.TotalFileSize + optimizableTypes["ZIP"].TotalFileSize);
-            zip.AfterSize = (long)(iCounters.ZipCount.TotalFileSize + optimizableTypes["ZIP"].TotalFileSize - iCounters.ZipCount.Reclaimed);
-            zip.Count = iCounters.ZipCount.TotalFileCount + optimizableTypes["ZIP"].TotalFileCount;
+            zip.BeforSize = (long)(iCounters.ZipCount.TotalFileSize + notSelectedTypes["ZIP"].TotalFileSize);
+            zip.AfterSize = (long)(iCounters.ZipCount.TotalFileSize + notSelectedTypes["ZIP"].TotalFileSize - iCounters.ZipCount.Reclaimed);
+            zip.Count = iCounters.ZipCount.TotalFileCount + notSelectedTypes["ZIP"].TotalFileCount;
             totals.Add(zip);
 
             return totals;

@@ -512,7 +512,7 @@ namespace NXExchangeShared.SQLiteDB
 
         public bool IsDBInitialized()
         {
-            var res = UseNewOrPersistentConnectionTo((SQLiteConnection conn) =>
+            return UseNewOrPersistentConnectionTo((SQLiteConnection conn) =>
             {                
                 // This must equal the number of entries in InitializeFileTypes, which is seven. If
                 // a file type is added there without changing this value, the count never matches,
@@ -531,8 +531,6 @@ namespace NXExchangeShared.SQLiteDB
                 // initialized.
                 return (hardcodedFiletypeTypesCount == countFileTypeTypes);
             });
-
-            return res;
         }
 
         /// <summary>
@@ -857,7 +855,7 @@ namespace NXExchangeShared.SQLiteDB
         /// </summary>
         public long GetLatestReportID()
         {
-            long repid = UseNewOrPersistentConnectionTo((SQLiteConnection conn) =>
+            return UseNewOrPersistentConnectionTo((SQLiteConnection conn) =>
             {
                 long r = 0;
 
@@ -872,8 +870,6 @@ namespace NXExchangeShared.SQLiteDB
 
                 return r;
             });
-
-            return repid;
         }
 
         /// <summary>
@@ -882,7 +878,7 @@ namespace NXExchangeShared.SQLiteDB
         /// </summary>
         public long GetLastNotifiedReportId()
         {
-            long reportID = UseNewOrPersistentConnectionTo((SQLiteConnection conn) =>
+            return UseNewOrPersistentConnectionTo((SQLiteConnection conn) =>
             {
                 long r = 0;
                 using (var cmd = new SQLiteCommand())
@@ -900,8 +896,6 @@ namespace NXExchangeShared.SQLiteDB
 
                 return r;
             });
-
-            return reportID;
         }
 
         /// <summary>

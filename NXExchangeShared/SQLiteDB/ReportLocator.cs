@@ -19,8 +19,7 @@ namespace NXExchangeShared.SQLiteDB
                 String commonAppDataPath = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData);
                 // The format string's {0} receives the report database's path, so this returns a
                 // full connection string rather than a bare path.
-                string finalPath = string.Format(dbConnection_, commonAppDataPath + DBDirectoryRelativePath + "\\NXExchangeReport.db");
-                return finalPath;
+                return string.Format(dbConnection_, commonAppDataPath + DBDirectoryRelativePath + "\\NXExchangeReport.db");
             }
         }
     }

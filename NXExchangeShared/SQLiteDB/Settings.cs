@@ -15,7 +15,7 @@ namespace NXExchangeShared.SQLiteDB
         /// SettingsID has no matching column in the Settings table created in Connection, so it is
         /// not filled from that schema.
         /// </summary>
-        private long mSettngsID;
+        private long mSettingsID;
         private long mImgOptMSOResize;
         private long mImgOptMSOSize;
         private long mImgOptMSOJPEGQuality;
@@ -43,8 +43,8 @@ namespace NXExchangeShared.SQLiteDB
 
         public long SettingsID
         {
-            get { return mSettngsID; }
-            set { mSettngsID = value; }
+            get { return mSettingsID; }
+            set { mSettingsID = value; }
         }
 
         public long ImgOptMSOResize

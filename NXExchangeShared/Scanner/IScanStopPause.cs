@@ -1,4 +1,3 @@
-using NXExchangeShared.Scanner;
 using SharedCS.Counters;
 
 namespace NXExchangeShared.Scanner

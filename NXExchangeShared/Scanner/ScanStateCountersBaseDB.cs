@@ -8,9 +8,10 @@ using static SharedCS.Counters.ErrorCodes;
 using NXExchangeShared.SQLiteDB;
 
 namespace NXExchangeShared.Scanner
-{/// <summary>
- /// Manipulate items within a scan state using the database.
- /// </summary>
+{
+    /// <summary>
+    /// Manipulate items within a scan state using the database.
+    /// </summary>
     public class ScanStateCountersBaseDB : IScanStateCountersBase
     {
         /// <summary>
@@ -246,11 +247,11 @@ namespace NXExchangeShared.Scanner
 
                 // Recomputes ReclaimedSize from the row's running totals rather than adding to it,
                 // so it always reflects everything counted so far.
-                using (var cmd1 = _conn.CreateCommand())
+                using (var cmd = _conn.CreateCommand())
                 {
-                    cmd1.CommandText = "SELECT TotalSize, SkippedSize FROM Counter WHERE Name = @Name";
-                    cmd1.Parameters.AddWithValue("@Name", supportedKey);
-                    using (var reader = cmd1.ExecuteReader())
+                    cmd.CommandText = "SELECT TotalSize, SkippedSize FROM Counter WHERE Name = @Name";
+                    cmd.Parameters.AddWithValue("@Name", supportedKey);
+                    using (var reader = cmd.ExecuteReader())
                     {
                         if (reader.Read())
                         {
@@ -259,10 +260,10 @@ namespace NXExchangeShared.Scanner
                             reclaimedSize = (UInt64)((Convert.ToInt64(reader["TotalSize"]) - Convert.ToInt64(reader["SkippedSize"])) * _estimatedReduction.GetPercentageReduction(fileType)) / 100;
                         }
                     }
-                    cmd1.CommandText = "UPDATE Counter SET ReclaimedSize = @ReclaimedSize WHERE Name = @Name";
-                    cmd1.Parameters.AddWithValue("@ReclaimedSize", reclaimedSize);
-                    cmd1.Parameters.AddWithValue("@Name", supportedKey);
-                    cmd1.ExecuteNonQuery();
+                    cmd.CommandText = "UPDATE Counter SET ReclaimedSize = @ReclaimedSize WHERE Name = @Name";
+                    cmd.Parameters.AddWithValue("@ReclaimedSize", reclaimedSize);
+                    cmd.Parameters.AddWithValue("@Name", supportedKey);
+                    cmd.ExecuteNonQuery();
                 }
             }
             else
@@ -336,13 +337,12 @@ namespace NXExchangeShared.Scanner
                 {
                     if (reader.Read())
                     {
-                        var optTypeCounterDB = new OptTypeCounterDB(fileTypeTag,
+                        return new OptTypeCounterDB(fileTypeTag,
                             Convert.ToInt64(reader["NumberOfFiles"]),
                             Convert.ToUInt64(reader["TotalSize"]),
                             Convert.ToUInt64(reader["ReclaimedSize"]),
                             Convert.ToUInt64(reader["SkippedSize"]),
                             Convert.ToInt64(reader["SkippedCount"]));
-                        return optTypeCounterDB;
                     }
                     else
                     {
@@ -620,9 +620,8 @@ namespace NXExchangeShared.Scanner
                 var itemTypeCounters = new Dictionary<string, ITypeItemCounter>();
                 using (var cmd = _conn.CreateCommand())
                 {
-                    foreach (var itemCounterTypeName in _itemCounterTypeNames)
+                    foreach (var name in _itemCounterTypeNames)
                     {
-                        string name = itemCounterTypeName;
                         cmd.CommandText = "SELECT * FROM ItemCounter WHERE Name=@Name";
                         cmd.Parameters.AddWithValue("@Name", name);
                         using (var reader = cmd.ExecuteReader())
@@ -690,9 +689,7 @@ namespace NXExchangeShared.Scanner
             using (var cmd = _conn.CreateCommand())
             {
                 cmd.CommandText = string.Format("SELECT {0} FROM CurrentJob", fieldName);
-                var dateTime = DateTime.Parse(Convert.ToString(cmd.ExecuteScalar()), CultureInfo.InvariantCulture);
-
-                return dateTime;
+                return DateTime.Parse(Convert.ToString(cmd.ExecuteScalar()), CultureInfo.InvariantCulture);
             }
         }
 

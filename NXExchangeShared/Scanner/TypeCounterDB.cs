@@ -1,6 +1,6 @@
 using SharedCS.Counters;
 
-namespace  NXExchangeShared.Scanner 
+namespace NXExchangeShared.Scanner
 {
     
     /// <summary>

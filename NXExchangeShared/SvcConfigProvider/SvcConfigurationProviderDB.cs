@@ -8,9 +8,9 @@ namespace NXExchangeShared.SvcConfigProvider
         private string _exchangeURL;
         private string _activeDirectoryIP;
 
-        public SvcConfigurationProviderDB(string exchageURL, string activeDirectoryIP)
+        public SvcConfigurationProviderDB(string exchangeURL, string activeDirectoryIP)
         {
-            _exchangeURL = exchageURL;
+            _exchangeURL = exchangeURL;
             _activeDirectoryIP = activeDirectoryIP;
         }
 
